@@ -1,0 +1,188 @@
+using System;
+using System.Threading;
+using PrileNia.BlueCloud.Client.Model;
+using PrileNia.BlueCloud.Client.Web;
+using PrileNia.VRHub.Client.Utilities.Logging;
+
+namespace PrileNia.BlueCloud.Client.Service
+{
+    /// <summary>
+    /// Base class to implement services based on web requests
+    /// </summary>
+    public abstract class AbstractService
+    {
+        private static readonly ILogger logger = LoggerFactory.GetLogger();
+        /// <summary>Constructs a new service abstract</summary>
+        protected AbstractService ()
+        {
+        }
+
+        /// <summary>Execute a web request</summary>
+        /// <typeparam name="T">Object to receive from service</typeparam>
+        /// <param name="webAsyncTask">Asynchronous task based on web requests</param>
+        /// <param name="builder">Build a web request</param>
+        /// <param name="resultHandler">Callback for completed requests</param>
+        /// <param name="errorHandler">Callback for failed requests</param>
+        protected void ExecuteWebRequest<T> (WebAsyncTask webAsyncTask, WebRequestBuilder builder, 
+                ResultHandler<T> resultHandler, ErrorHandler errorHandler)
+        {
+            // A task canceled before sending never calls either handler, so callers must not wait
+            // for a callback.
+            if(webAsyncTask.IsCanceled)
+            {
+                logger.Debug("Web request not send due web async task canceled");
+                return;
+            }
+
+            var webRequest = builder.Build();
+            // The request is stored before it is queued, so a Cancel from here on aborts it and
+            // does not miss it.
+            webAsyncTask.WebRequest = webRequest;
+
+            // The send runs on a pool thread, so this call returns at once. The handlers are
+            // called later on another thread.
+            ThreadPool.QueueUserWorkItem (new WaitCallback ((state) =>
+                { 
+                if (logger.IsDebugEnabled())
+                    logger.Debug(">>> Send web request: " + webRequest.ToString());
+
+                webRequest.BeginGetResponse (new AsyncCallback ((asyncResult) =>
+                {
+                        HandleWebResponse(webRequest, asyncResult, resultHandler, errorHandler);
+                }), null);
+            }));
+        }
+
+        /// <summary>Execute a web request</summary>
+        /// <typeparam name="T">Object to receive from service</typeparam>
+        /// <param name="builder">Build a web request</param>
+        /// <param name="resultHandler">Callback for completed requests</param>
+        /// <param name="errorHandler">Callback for failed requests</param>
+        protected void ExecuteWebRequest<T> (WebRequestBuilder builder, 
+                ResultHandler<T> resultHandler, ErrorHandler errorHandler)
+        {
+            var webRequest = builder.Build();
+   
+            ThreadPool.QueueUserWorkItem (new WaitCallback ((state) => 
+                { 
+                if (logger.IsDebugEnabled())
+                    logger.Debug(">>> Send web request: " + webRequest.ToString()); 
+
+                webRequest.BeginGetResponse (new AsyncCallback ((asyncResult) => 
+                {
+                    HandleWebResponse(webRequest, asyncResult, resultHandler, errorHandler);
+                }), null);
+            }));
+        }
+
+        /// <summary>Handle completed or failed web requests</summary>
+        /// <typeparam name="T">Object to receive fron service</typeparam>
+        /// <param name="webRequest">Interface to send/receive web requests</param>
+        /// <param name="asyncResult">Represent the status of an asynchronous operation</param>
+        /// <param name="resultHandler">Callback for competed requests</param>
+        /// <param name="errorHandler">Callback for failed requests</param>
+        protected void HandleWebResponse<T> (IWebRequest webRequest, IAsyncResult asyncResult, 
+                ResultHandler<T> resultHandler, ErrorHandler errorHandler)
+        {
+            // The response is wrapped even for HTTP errors. An exception that is not a
+            // WebException comes out of this callback, and neither handler is called.
+            var webResponse = webRequest.EndGetResponse(asyncResult);
+
+            // Logging reads the body into the cache before GetJsonBody reads it, so it does not
+            // consume the stream twice.
+            if (logger.IsDebugEnabled())
+                logger.Debug("<<< Receive web response: " + webResponse.ToString());
+
+            // Only 200 and 201 count as success. Any other status, such as 204, is parsed as an
+            // ErrorResult.
+            if(webResponse.IsOK || webResponse.IsCreated)
+                resultHandler(this, webResponse.GetJsonBody<T>());
+            else
+                errorHandler(this, webResponse.GetJsonBody<ErrorResult>());
+        }
+
+        /// <summary>Execute a web request raw</summary>
+        /// <param name="webAsyncTask">Asynchronous task based on web requests</param>
+        /// <param name="builder">Build a web request</param>
+        /// <param name="resultHandler">Callback for completed requests</param>
+        /// <param name="errorHandler">Callback for failed requests</param>
+        protected void ExecuteWebRequestRaw (WebAsyncTask webAsyncTask, WebRequestBuilder builder, 
+                ResultHandler<BodyResult> resultHandler, ErrorHandler errorHandler)
+        {
+            if(webAsyncTask.IsCanceled)
+            {
+                logger.Debug("Web request not send due web async task canceled");
+                return;
+            }
+
+            var webRequest = builder.Build();
+            webAsyncTask.WebRequest = webRequest;
+
+            ThreadPool.QueueUserWorkItem (new WaitCallback ((state) =>
+                { 
+                if (logger.IsDebugEnabled())
+                    logger.Debug(">>> Send web request: " + webRequest.ToString());
+
+                webRequest.BeginGetResponse (new AsyncCallback ((asyncResult) =>
+                {
+                    HandleWebResponseRaw(webRequest, asyncResult, resultHandler, errorHandler);
+                }), null);
+            }));
+        }
+
+        /// <summary>Execute a web request raw</summary>
+        /// <param name="builder">Build a web request</param>
+        /// <param name="resultHandler">Callback for completed requests</param>
+        /// <param name="errorHandler">Callback for failed requests</param>
+        protected void ExecuteWebRequestRaw (WebRequestBuilder builder, 
+                ResultHandler<BodyResult> resultHandler, ErrorHandler errorHandler)
+        {
+            var webRequest = builder.Build();
+   
+            ThreadPool.QueueUserWorkItem (new WaitCallback ((state) => 
+                { 
+                if (logger.IsDebugEnabled())
+                    logger.Debug(">>> Send web request: " + webRequest.ToString());
+                    
+                webRequest.BeginGetResponse (new AsyncCallback ((asyncResult) => 
+                {
+                    HandleWebResponseRaw(webRequest, asyncResult, resultHandler, errorHandler);
+                }), null);
+            }));
+        }
+
+        /// <summary>Handle completed or failed web requests raw</summary>
+        /// <param name="webRequest">Interface to send/receive web requests</param>
+        /// <param name="asyncResult">Represent the status of an asynchronous operation</param>
+        /// <param name="resultHandler">Callback for competed requests</param>
+        /// <param name="errorHandler">Callback for failed requests</param>
+        protected void HandleWebResponseRaw (IWebRequest webRequest, IAsyncResult asyncResult, 
+                ResultHandler<BodyResult> resultHandler, ErrorHandler errorHandler)
+        {
+            var webResponse = webRequest.EndGetResponse(asyncResult);
+
+            // With debug on, ToString caches the text body, and GetBodyAsBytes below then reads
+            // the stream again.
+            if (logger.IsDebugEnabled())
+                logger.Debug("<<< Receive web response: " + webResponse.ToString());
+
+            if(webResponse.IsOK || webResponse.IsCreated)
+            {
+                resultHandler(this, new BodyResult(webResponse.GetBodyAsBytes(), true));
+            }
+            else
+            {
+                // Create basic ErrorResult in a fail save manner
+                var builder = ErrorResult.NewErrorResult();
+                builder.WithStatus(webResponse.StatusCode);
+                builder.WithError("ERROR_REQUEST");
+                builder.WithMessage(webResponse.GetBody());
+                // The path is taken from the request URI of the failed call.
+                builder.WithPath(webRequest.RequestUri.AbsolutePath);
+
+                // The handler receives the body parsed as JSON and not the builder above.
+                errorHandler(this, webResponse.GetJsonBody<ErrorResult>());
+            }
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace PrileNia.VRHub.Audio
+{
+    public delegate void AudioInfoHandler(object sender, AudioInfo audioInfo);
+}

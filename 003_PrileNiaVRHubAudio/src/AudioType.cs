@@ -1,0 +1,8 @@
+namespace PrileNia.VRHub.Audio
+{
+    public enum AudioType
+    {
+        VOICE,
+        AUDIO
+    }
+}

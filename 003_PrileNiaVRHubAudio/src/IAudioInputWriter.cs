@@ -1,0 +1,9 @@
+using System;
+
+namespace PrileNia.VRHub.Audio
+{
+    public interface IAudioInputWriter : IDisposable
+    {
+        void Write(byte[] audioData, int audioDataLength);
+    }
+}
