@@ -5,6 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Jalmemex.AdvancedPackageManager.Client.Model;
+using AdvancedPackageManager = Jalmemex.AdvancedPackageManager.Client.Model.AdvancedPackageManager;
 using System.Collections.Generic;
 using Jalmemex.AdvancedPackageManager.Client;
 using Jalmemex.AdvancedPackageManager.PackageManagement;
@@ -354,7 +355,7 @@ public class Bootstrapper : MonoBehaviour
             {
                 Debug.Log("Package status: " + selectedPackage.InstallationStatus);
 
-                if (selectedPackage.InstallationStatus != AdvancedPackageManager.InstallationStatus.Installed)
+                if (selectedPackage.InstallationStatus != AdvancedPackageManager.InstallationStatus.INSTALLED)
                 {
                     packageUpdateAvailable = true;
                     PromptPackageUpdate(selectedPackage.Package);
@@ -447,7 +448,7 @@ public class Bootstrapper : MonoBehaviour
                     if (package == selectedPackage)
                         continue;
 
-                    if (package.InstallationStatus == AdvancedPackageManager.InstallationStatus.Installed)
+                    if (package.InstallationStatus == AdvancedPackageManager.InstallationStatus.INSTALLED)
                     {
                         progress = 0.9f;
 

@@ -1,4 +1,5 @@
 using Jalmemex.AdvancedPackageManager.Client.Model;
+using AdvancedPackageManager = Jalmemex.AdvancedPackageManager.Client.Model.AdvancedPackageManager;
 using System;
 using System.Collections;
 using System.Diagnostics;

@@ -105,7 +105,7 @@ namespace Jalmemex.AdvancedPackageManager.Client.Service.AdvancedPackageManager.
 
         private static IAdvancedPackageManagerFacade GetFacade(Options options)
         {
-            return AdvancedPackageManagerFacade.NewInstance(AdvancedPackageManagerFacadeConfig.NewAdvancedPackageManagerServiceFacadeConfig().WithInstallationType(options.InstallAsUser ? Jalmemex.AdvancedPackageManager.Model.InstallationType.USER : Jalmemex.AdvancedPackageManager.Model.InstallationType.SYSTEM).WithProperties(options.Properties).WithConfig(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar + CONFIG_FILE_NAME).WithRepositoryType(options.Repository).WithCommandFactory(Jalmemex.AdvancedPackageManager.Model.Platform.WINDOWS_AMD64, new Jalmemex.AdvancedPackageManager.WindowsAMD64.Command.Impl.CommandFactory()).Build());
+            return AdvancedPackageManagerFacade.NewInstance(AdvancedPackageManagerFacadeConfig.NewAdvancedPackageManagerServiceFacadeConfig().WithInstallationType(options.InstallAsUser ? Jalmemex.AdvancedPackageManager.Model.InstallationType.INSTALL_AS_USER : Jalmemex.AdvancedPackageManager.Model.InstallationType.INSTALL_AS_SYSTEM).WithProperties(options.Properties).WithConfig(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar + CONFIG_FILE_NAME).WithRepositoryType(options.Repository).WithCommandFactory(Jalmemex.AdvancedPackageManager.Model.Platform.WINDOWS_AMD64, new Jalmemex.AdvancedPackageManager.WindowsAMD64.Command.Impl.CommandFactory()).Build());
         }
 
         private Client.Model.ErrorResult CreateError(string error, string message)

@@ -1,0 +1,11 @@
+using System;
+
+namespace Jalmemex.AdvancedPackageManager.RepositoryManagement
+{
+    public class RepositoryException : Exception
+    {
+        public RepositoryException(string message) : base(message)
+        {
+        }
+    }
+}

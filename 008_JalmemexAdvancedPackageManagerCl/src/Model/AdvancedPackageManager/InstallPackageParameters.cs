@@ -1,0 +1,77 @@
+using System.Text;
+using Jalmemex.AdvancedPackageManager.Utilities;
+
+namespace Jalmemex.AdvancedPackageManager.Client.Model.AdvancedPackageManager
+{
+    public class InstallPackageParameters
+    {
+        private readonly string name;
+
+        private readonly string version;
+
+        private readonly Options options;
+
+        public InstallPackageParameters(Builder builder)
+        {
+            this.name = builder.name;
+            this.version = builder.version;
+            this.options = builder.options;
+        }
+
+        public string Name { get { return name; } }
+
+        public string Version { get { return version; } }
+
+        public Options Options { get { return options; } }
+
+        public override string ToString()
+        {
+            var builder = new StringBuilder();
+            builder.Append(GetType().FullName);
+            builder.Append("[");
+            builder.Append("Name", this.Name).Append(",");
+            builder.Append("Version", this.Version).Append(",");
+            builder.Append("Options", this.Options);
+            builder.Append("]");
+            return builder.ToString();
+        }
+
+        public static Builder NewInstallPackageParameters()
+        {
+            return new Builder();
+        }
+
+        public class Builder
+        {
+            internal string name;
+            internal string version;
+            internal Options options;
+
+            internal Builder()
+            { }
+
+            public Builder WithName(string name)
+            {
+                this.name = name;
+                return this;
+            }
+
+            public Builder WithVersion(string version)
+            {
+                this.version = version;
+                return this;
+            }
+
+            public Builder WithOptions(Options options)
+            {
+                this.options = options;
+                return this;
+            }
+
+            public InstallPackageParameters Build()
+            {
+                return new InstallPackageParameters(this);
+            }
+        }
+    }
+}
