@@ -105,6 +105,14 @@ namespace Jalmemex.AdvancedPackageManager.PackageManagement
 			}
 
 			entry.Extract(targetDirectory);
+
+			// Entries zipped on Unix keep their file mode in the upper half of the attributes; without
+			// it an installed executable could not be started there.
+			int mode = ((int)entry.Attributes >> 16) & 0x1FF;
+			if (!OperatingSystem.IsWindows() && mode != 0 && !entry.IsDirectory)
+			{
+				File.SetUnixFileMode(entryPath, (UnixFileMode)mode);
+			}
 		}
 
 		/// <summary>

@@ -180,8 +180,8 @@ namespace PrileNia.BlueCloud.Client.Service
                 // The path is taken from the request URI of the failed call.
                 builder.WithPath(webRequest.RequestUri.AbsolutePath);
 
-                // The handler receives the body parsed as JSON and not the builder above.
-                errorHandler(this, webResponse.GetJsonBody<ErrorResult>());
+                // The handler receives the error built above, which needs no JSON body.
+                errorHandler(this, builder.Build());
             }
         }
     }

@@ -75,9 +75,9 @@ namespace PrileNia.BlueCloud.Client.Web
             // content is set.
             this.content = content;
 
-            // Content is encoded as ASCII, so characters outside that range do not reach the
-            // server unchanged.
-            var data = Encoding.ASCII.GetBytes(content);
+            // Content is encoded as UTF-8, the same encoding the responses are read with, so
+            // characters outside ASCII reach the server unchanged.
+            var data = Encoding.UTF8.GetBytes(content);
 
             // Opening the request stream ends header setup, so WithContent must come after
             // WithMethod, WithContentType and WithHeader in the chain.

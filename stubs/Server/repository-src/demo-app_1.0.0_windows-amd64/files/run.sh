@@ -1,0 +1,3 @@
+#!/bin/sh
+# Stand-in payload of the sample package demo-app 1.0.0: marks that it was started.
+echo started > "$(dirname "$0")/started.txt"
