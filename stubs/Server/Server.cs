@@ -33,7 +33,6 @@ namespace StandIn
     public sealed class Server : IDisposable
     {
         private const string CatalogFileName = "packages.json";
-        private const int MaxBodyBytes = 64 * 1024;
 
         // File names the launcher can ask for: <Name>_<Version>_<Platform>.zip, no path parts.
         private static readonly Regex ZipName = new Regex("^[A-Za-z0-9._-]+\\.zip$");
@@ -149,33 +148,20 @@ namespace StandIn
 
         private static async Task HandleAsync(HttpContext context, string folder)
         {
-            HttpRequest request = context.Request;
-            string path = request.Path.Value ?? "";
+            string path = context.Request.Path.Value ?? "";
             try
             {
-                if (path == "/version")
+                if (path == "/version" && HttpMethods.IsPost(context.Request.Method))
                 {
-                    if (!HttpMethods.IsPost(request.Method))
-                    {
-                        context.Response.Headers.Allow = "POST";
-                        await WriteErrorAsync(context, 405, "Use POST for " + path);
-                        return;
-                    }
                     await HandleVersionAsync(context, folder);
                 }
-                else if (path.StartsWith("/packages/", StringComparison.Ordinal))
+                else if (path.StartsWith("/packages/", StringComparison.Ordinal) && HttpMethods.IsGet(context.Request.Method))
                 {
-                    if (!HttpMethods.IsGet(request.Method) && !HttpMethods.IsHead(request.Method))
-                    {
-                        context.Response.Headers.Allow = "GET, HEAD";
-                        await WriteErrorAsync(context, 405, "The repository is read-only; use GET");
-                        return;
-                    }
                     await HandleFileAsync(context, folder, path.Substring("/packages/".Length));
                 }
                 else
                 {
-                    await WriteErrorAsync(context, 404, "No resource at '" + path + "'");
+                    await WriteErrorAsync(context, 404, "No resource at '" + context.Request.Method + " " + path + "'");
                 }
             }
             catch (Exception exception)
@@ -190,55 +176,24 @@ namespace StandIn
 
         private static async Task HandleVersionAsync(HttpContext context, string folder)
         {
-            HttpRequest request = context.Request;
-            if (request.ContentType == null
-                || !request.ContentType.Split(';')[0].Trim().Equals("application/json", StringComparison.OrdinalIgnoreCase))
+            string name;
+            using (StreamReader reader = new StreamReader(context.Request.Body, Encoding.UTF8))
             {
-                await WriteErrorAsync(context, 415, "Content-Type must be application/json");
-                return;
-            }
-            if (request.ContentLength > MaxBodyBytes)
-            {
-                await WriteErrorAsync(context, 413, "Body larger than " + MaxBodyBytes + " bytes");
-                return;
-            }
-
-            string body;
-            using (StreamReader reader = new StreamReader(request.Body, Encoding.UTF8))
-            {
-                char[] buffer = new char[MaxBodyBytes + 1];
-                int length = await reader.ReadBlockAsync(buffer, 0, buffer.Length);
-                if (length > MaxBodyBytes)
+                try
                 {
-                    await WriteErrorAsync(context, 413, "Body larger than " + MaxBodyBytes + " bytes");
+                    name = (string)JObject.Parse(await reader.ReadToEndAsync())["name"];
+                }
+                catch (Exception exception) when (exception is JsonException || exception is ArgumentException)
+                {
+                    await WriteErrorAsync(context, 400, "Body is not a JSON object with a string 'name': " + exception.Message);
                     return;
                 }
-                body = new string(buffer, 0, length);
             }
 
-            JToken nameToken;
-            try
-            {
-                JObject json = JObject.Parse(body);
-                nameToken = json.GetValue("name", StringComparison.OrdinalIgnoreCase);
-            }
-            catch (JsonException exception)
-            {
-                await WriteErrorAsync(context, 400, "Body is not a JSON object: " + exception.Message);
-                return;
-            }
-            if (nameToken == null || nameToken.Type != JTokenType.String || ((string)nameToken).Length == 0)
-            {
-                await WriteErrorAsync(context, 400, "Body needs a non-empty string property 'name'");
-                return;
-            }
-
-            string name = (string)nameToken;
             Version highest = null;
             foreach (Package package in ReadCatalog(folder))
             {
-                if (package != null && package.Name == name && package.Version != null
-                    && (highest == null || package.Version.GreaterThan(highest)))
+                if (package.Name == name && (highest == null || package.Version.GreaterThan(highest)))
                 {
                     highest = package.Version;
                 }
@@ -278,10 +233,7 @@ namespace StandIn
             context.Response.StatusCode = 200;
             context.Response.ContentType = fileName.EndsWith(".zip", StringComparison.Ordinal) ? "application/zip" : "application/json; charset=utf-8";
             context.Response.ContentLength = file.Length;
-            if (!HttpMethods.IsHead(context.Request.Method))
-            {
-                await context.Response.SendFileAsync(file.FullName);
-            }
+            await context.Response.SendFileAsync(file.FullName);
         }
 
         private static Task WriteErrorAsync(HttpContext context, int status, string message)
