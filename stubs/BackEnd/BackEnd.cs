@@ -1,0 +1,157 @@
+// Stand-in for the BlueCloud back end, which is not available: the REST paths the client's
+// services call, on 127.0.0.1 only, with all state kept in memory. Each area maps its paths in
+// its own file (Accounts.cs, ...). Meant for local runs and tests, not for production.
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace StandIn.BackEnd
+{
+    /// <summary>
+    /// A running back end stand-in. <see cref="Start"/> returns once it accepts connections;
+    /// Dispose stops it.
+    /// </summary>
+    public sealed class BackEnd : IDisposable
+    {
+        private readonly WebApplication app;
+
+        private BackEnd(WebApplication app, int port)
+        {
+            this.app = app;
+            Port = port;
+        }
+
+        public int Port { get; }
+
+        /// <summary>For example "http://127.0.0.1:5081/" (the services' paths start at the root).</summary>
+        public string BaseUrl
+        {
+            get { return "http://127.0.0.1:" + Port + "/"; }
+        }
+
+        /// <summary>Port 0 takes any free port.</summary>
+        public static BackEnd Start(int port)
+        {
+            WebApplicationBuilder builder = WebApplication.CreateBuilder();
+            builder.Logging.ClearProviders();
+            builder.WebHost.ConfigureKestrel(options => options.Listen(IPAddress.Loopback, port));
+            WebApplication app = builder.Build();
+            app.Use(HandleErrorsAsync);
+
+            State state = new State();
+            Accounts.Map(app, state);
+
+            app.StartAsync().GetAwaiter().GetResult();
+            string address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
+            return new BackEnd(app, new Uri(address).Port);
+        }
+
+        public void WaitForShutdown()
+        {
+            app.WaitForShutdown();
+        }
+
+        public void Dispose()
+        {
+            app.StopAsync().GetAwaiter().GetResult();
+            app.DisposeAsync().AsTask().GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// Logs each request in one line and turns a <see cref="Failure"/> into the error body.
+        /// </summary>
+        private static async Task HandleErrorsAsync(HttpContext context, Func<Task> next)
+        {
+            try
+            {
+                await next();
+            }
+            catch (Failure failure)
+            {
+                await Error(context, failure.Status, failure.Message);
+            }
+            catch (JsonException exception)
+            {
+                await Error(context, 400, exception.Message);
+            }
+            if (context.Response.StatusCode == 404 && !context.Response.HasStarted)
+            {
+                await Error(context, 404, "No resource at '" + context.Request.Method + " " + context.Request.Path + "'");
+            }
+            Console.WriteLine("{0} {1}{2} -> {3}", context.Request.Method, context.Request.Path, context.Request.QueryString, context.Response.StatusCode);
+        }
+
+        private static Task Error(HttpContext context, int status, string message)
+        {
+            return Json(context, new JObject
+            {
+                ["status"] = status,
+                ["error"] = ReasonPhrases(status),
+                ["message"] = message,
+                ["path"] = context.Request.Path.Value
+            }, status);
+        }
+
+        private static string ReasonPhrases(int status)
+        {
+            return Microsoft.AspNetCore.WebUtilities.ReasonPhrases.GetReasonPhrase(status);
+        }
+
+        /// <summary>Writes a JSON answer (200 unless told).</summary>
+        public static Task Json(HttpContext context, JToken json, int status = 200)
+        {
+            context.Response.StatusCode = status;
+            context.Response.ContentType = "application/json; charset=utf-8";
+            return context.Response.WriteAsync(json.ToString(Formatting.None), Encoding.UTF8);
+        }
+
+        /// <summary>The DefaultResult answer of writes.</summary>
+        public static Task Success(HttpContext context, string message)
+        {
+            return Json(context, new JObject { ["success"] = true, ["message"] = message });
+        }
+
+        public static async Task<JObject> Body(HttpContext context)
+        {
+            using (StreamReader reader = new StreamReader(context.Request.Body, Encoding.UTF8))
+            {
+                string text = await reader.ReadToEndAsync();
+                return text.Length == 0 ? new JObject() : JObject.Parse(text);
+            }
+        }
+
+        public static async Task<string> Text(HttpContext context)
+        {
+            using (StreamReader reader = new StreamReader(context.Request.Body, Encoding.UTF8))
+            {
+                return await reader.ReadToEndAsync();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Ends a request with the error body {status, error, message, path}.
+    /// </summary>
+    public class Failure : Exception
+    {
+        public Failure(int status, string message) : base(message)
+        {
+            Status = status;
+        }
+
+        public int Status { get; }
+    }
+}
