@@ -9,7 +9,7 @@ namespace PrileNia.VRHub.Client.Unity.Utilities.Logging
     /// </summary>
     public class UnityLoggerFactory : ILoggerFactory
     {
-        private LogLevel logLevel = LogLevel.Info;
+        private LogLevel logLevel = LogLevel.INFO;
 
         public UnityLoggerFactory()
         {
@@ -42,29 +42,29 @@ namespace PrileNia.VRHub.Client.Unity.Utilities.Logging
 
         public bool IsDebugEnabled()
         {
-            // A message passes when the threshold is at or below its level in LogLevel's ordering,
-            // so each check depends on the enum values keeping that order.
-            return logLevel <= LogLevel.Debug;
+            // A message passes when its level is the threshold or more severe (LogLevel runs from
+            // most to least severe), so each check depends on the enum values keeping that order.
+            return logLevel >= LogLevel.DEBUG;
         }
 
         public bool IsErrorEnabled()
         {
-            return logLevel <= LogLevel.Error;
+            return logLevel >= LogLevel.ERROR;
         }
 
         public bool IsInfoEnabled()
         {
-            return logLevel <= LogLevel.Info;
+            return logLevel >= LogLevel.INFO;
         }
 
         public bool IsTraceEnabled()
         {
-            return logLevel <= LogLevel.Trace;
+            return logLevel >= LogLevel.TRACE;
         }
 
         public bool IsWarnEnabled()
         {
-            return logLevel <= LogLevel.Warn;
+            return logLevel >= LogLevel.WARN;
         }
 
         public void Debug(string msg)

@@ -17,7 +17,7 @@ namespace PrileNia.VRHub.Client.EventModel
 	/// name assigned. The activity namespace is hierarchical and works similar
 	/// to Java package names.
 	/// </summary>
-	public class Event
+	public partial class Event
 	{
 		/*
 		 * Static attribute objects used for specifying events.

@@ -83,13 +83,10 @@ namespace PrileNia.VRHub.Client.EventProcessing
         {
             if (!disposed)
             {
-                // The stop marker is only enqueued when a sender is set; without one, the sender
-                // thread keeps waiting on the queue.
-                if (sender != null)
-                {
-                    senderQueue.Enqueue(null);
-                    thread.Join();
-                }
+                // The stop marker is enqueued whether or not a sender is set, so the sender thread
+                // always ends.
+                senderQueue.Enqueue(null);
+                thread.Join();
                 if (sink != null)
                 {
                     // A new delegate over the same method and target compares equal, so this

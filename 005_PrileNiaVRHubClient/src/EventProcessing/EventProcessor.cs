@@ -1,6 +1,5 @@
 using PrileNia.VRHub.Client.EventInterface;
 using PrileNia.VRHub.Client.EventModel;
-using PrileNia.VRHub.Client.Logging;
 using PrileNia.VRHub.Client.Utilities.Collections;
 using PrileNia.VRHub.Client.Utilities.Concurrent;
 using System;

@@ -55,22 +55,27 @@ namespace PrileNia.VRHub.Client.EventProcessing
                 Event evt;
                 if (IsLive())
                 {
-                    // Skip live events that were already delivered as historic ones
+                    // Skip live events that were already delivered as historic ones; null when only
+                    // such events were left
                     do
                     {
-                        evt = queue.Dequeue();
+                        evt = queue.Count > 0 ? queue.Dequeue() : null;
                         if (historicCounter > 0)
                         {
                             historicCounter--;
                         }
                     }
-                    while (evt != null && historicIds.ContainsKey(evt.Id));
+                    while (evt != null && evt.HasId && historicIds.ContainsKey(evt.Id));
                 }
                 else
                 {
                     evt = historicQueue.Dequeue();
-                    // Add throws when the same event id is replayed twice within one replay.
-                    historicIds.Add(evt.Id, true);
+                    // Events without an id are not recorded, so they never hide live ones. Add throws
+                    // when the same event id is replayed twice within one replay.
+                    if (evt.HasId)
+                    {
+                        historicIds.Add(evt.Id, true);
+                    }
                 }
                 return evt;
             }

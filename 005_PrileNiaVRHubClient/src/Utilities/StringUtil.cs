@@ -36,5 +36,25 @@ namespace PrileNia.VRHub.Client.Utilities
         {
             return Encoding.UTF8.GetBytes(value);
         }
+
+        /// <summary>
+        /// The UTF-8 bytes decoded as text.
+        /// </summary>
+        public static string GetString(byte[] value)
+        {
+            return Encoding.UTF8.GetString(value);
+        }
+
+        /// <summary>
+        /// Runs the action on the builder only when the condition holds, and returns the builder.
+        /// </summary>
+        public static StringBuilder Append(StringBuilder builder, bool condition, Action<StringBuilder> action)
+        {
+            if (condition)
+            {
+                action(builder);
+            }
+            return builder;
+        }
     }
 }

@@ -1,7 +1,6 @@
 using PrileNia.VRHub.Client.EventInterface;
 using PrileNia.VRHub.Client.EventModel;
 using PrileNia.VRHub.Client.EventProcessing;
-using PrileNia.VRHub.Client.Logging;
 using System;
 
 namespace PrileNia.VRHub.Client.EventProcessing.Concurrent
