@@ -28,9 +28,12 @@ namespace StandIn.BackEnd
     {
         private readonly WebApplication app;
 
-        private BackEnd(WebApplication app, int port)
+        private readonly State state;
+
+        private BackEnd(WebApplication app, State state, int port)
         {
             this.app = app;
+            this.state = state;
             Port = port;
         }
 
@@ -53,10 +56,41 @@ namespace StandIn.BackEnd
 
             State state = new State();
             Accounts.Map(app, state);
+            KeyValueStore.Map(app, state);
+            Users.Map(app, state);
+            Configs.Map(app, state);
+            Devices.Map(app, state);
+            DeviceAuthorization.Map(app, state);
+            Features.Map(app, state);
+            Profiles.Map(app, state);
+            Tenants.Map(app, state);
+            Mail.Map(app, state);
 
             app.StartAsync().GetAwaiter().GetResult();
             string address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
-            return new BackEnd(app, new Uri(address).Port);
+            return new BackEnd(app, state, new Uri(address).Port);
+        }
+
+        /// <summary>
+        /// The one-time code last issued to the user (by username or e-mail) of the tenant (the
+        /// default one unless named), as written to the log; null if none is pending.
+        /// </summary>
+        public string LastOneTimeCode(string usernameOrEmail, string tenantName = null)
+        {
+            lock (state.Gate)
+            {
+                State.Tenant tenant = state.Tenants.FirstOrDefault(t => tenantName == null ? t == state.Tenants[0] : t.Name == tenantName);
+                return tenant == null ? null : state.FindUser(tenant, usernameOrEmail)?.Otp;
+            }
+        }
+
+        /// <summary>The bodies of the mail sent so far (as received), oldest first.</summary>
+        public JObject[] SentMail()
+        {
+            lock (state.Gate)
+            {
+                return state.SentMail.Select(m => (JObject)m.DeepClone()).ToArray();
+            }
         }
 
         public void WaitForShutdown()
@@ -87,9 +121,9 @@ namespace StandIn.BackEnd
             {
                 await Error(context, 400, exception.Message);
             }
-            if (context.Response.StatusCode == 404 && !context.Response.HasStarted)
+            if (context.Response.StatusCode >= 400 && !context.Response.HasStarted)
             {
-                await Error(context, 404, "No resource at '" + context.Request.Method + " " + context.Request.Path + "'");
+                await Error(context, context.Response.StatusCode, "No resource at '" + context.Request.Method + " " + context.Request.Path + "'");
             }
             Console.WriteLine("{0} {1}{2} -> {3}", context.Request.Method, context.Request.Path, context.Request.QueryString, context.Response.StatusCode);
         }

@@ -1,5 +1,7 @@
-// Stand-in for the BlueCloud back end, command-line entry:
-//   dotnet run --project stubs/BackEnd -- [--port 5081]
+// Stand-in for the BlueCloud back end, command-line entry. Start it from the repository root with
+//   dotnet run --project stubs/BackEnd -- --port 5081
+// (5081 unless given) and point the client's ServiceContext at http://127.0.0.1:5081/.
+// One-time codes and device passcodes are written to this console.
 using System;
 
 namespace StandIn.BackEnd

@@ -1,5 +1,6 @@
-// Stand-in for the BlueCloud back end: the state the areas share, users per tenant and the
-// JWT access tokens issued to them. A plain sign-in stand-in, nothing more.
+// Stand-in for the BlueCloud back end: the state the areas share, users per tenant (with their
+// one-time codes and profiles), the JWT access tokens issued to them, and the mail sent. A plain
+// stand-in, nothing more.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,6 +29,22 @@ namespace StandIn.BackEnd
             public string Fullname;
             public bool Enabled;
             public List<string> Roles = new List<string>();
+
+            /// <summary>False until the one-time code of the sign-up is given back.</summary>
+            public bool Verified;
+
+            /// <summary>The last one-time code issued (sign-up, re-verify, reset); null once used.</summary>
+            public string Otp;
+
+            public Profile Profile = new Profile();
+        }
+
+        public class Profile
+        {
+            public string Organization;
+            public string Department;
+            public string Location;
+            public string Function;
         }
 
         private readonly byte[] signingKey = RandomNumberGenerator.GetBytes(32);
@@ -38,6 +55,9 @@ namespace StandIn.BackEnd
         public readonly List<Tenant> Tenants = new List<Tenant> { new Tenant { Name = "default" } };
 
         public readonly List<User> Users = new List<User>();
+
+        /// <summary>The bodies of the mail sent, oldest first (read by BackEnd.SentMail).</summary>
+        public readonly List<JObject> SentMail = new List<JObject>();
 
         /// <summary>
         /// The tenant named by X-TenantId or X-Tenant, else the default one.
@@ -62,9 +82,30 @@ namespace StandIn.BackEnd
         }
 
         /// <summary>
-        /// A signed JWT (HS256) whose payload names the user and the tenant.
+        /// A new six-digit one-time code for the user, written to the log instead of being mailed.
         /// </summary>
-        public string IssueToken(User user)
+        public string IssueOtp(User user)
+        {
+            user.Otp = RandomNumberGenerator.GetInt32(0, 1000000).ToString("D6");
+            Console.WriteLine("One-time code for '{0}' <{1}> in tenant '{2}': {3}", user.Username, user.Email, user.Tenant.Name, user.Otp);
+            return user.Otp;
+        }
+
+        /// <summary>
+        /// For calls where the token is optional: the tenant named by the headers, else the
+        /// tenant of the token when one is sent, else the default one.
+        /// </summary>
+        public Tenant TenantOfHeadersOrToken(HttpContext context)
+        {
+            bool named = !string.IsNullOrEmpty(context.Request.Headers["X-TenantId"]) || !string.IsNullOrEmpty(context.Request.Headers["X-Tenant"]);
+            return named || string.IsNullOrEmpty(context.Request.Headers["Authorization"]) ? TenantOf(context) : Authenticate(context).Tenant;
+        }
+
+        /// <summary>
+        /// A signed JWT (HS256) whose payload names the user and the tenant (and the device, for a
+        /// device sign-in).
+        /// </summary>
+        public string IssueToken(User user, string deviceId = null)
         {
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             JObject payload = new JObject
@@ -79,6 +120,10 @@ namespace StandIn.BackEnd
                 ["iat"] = now,
                 ["exp"] = now + 3600
             };
+            if (deviceId != null)
+            {
+                payload["deviceId"] = deviceId;
+            }
             string unsigned = Base64Url("{\"alg\":\"HS256\",\"typ\":\"JWT\"}") + "." + Base64Url(payload.ToString(Newtonsoft.Json.Formatting.None));
             return unsigned + "." + Base64Url(HMACSHA256.HashData(signingKey, Encoding.ASCII.GetBytes(unsigned)));
         }

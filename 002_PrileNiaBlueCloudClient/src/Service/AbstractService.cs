@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Threading;
 using PrileNia.BlueCloud.Client.Model;
 using PrileNia.BlueCloud.Client.Web;
@@ -46,10 +47,19 @@ namespace PrileNia.BlueCloud.Client.Service
                 if (logger.IsDebugEnabled())
                     logger.Debug(">>> Send web request: " + webRequest.ToString());
 
+                // A request aborted by a cancel calls neither handler, as one canceled before
+                // sending.
+                try
+                {
                 webRequest.BeginGetResponse (new AsyncCallback ((asyncResult) =>
                 {
+                    if (!webAsyncTask.IsCanceled)
                         HandleWebResponse(webRequest, asyncResult, resultHandler, errorHandler);
                 }), null);
+                }
+                catch (WebException) when (webAsyncTask.IsCanceled)
+                {
+                }
             }));
         }
 

@@ -37,10 +37,12 @@ namespace PrileNia.BlueCloud.Client.Web
             // here or stored only after canceled is already true.
             lock(sync)
             {
+                // Marked first: the abort can run the response callback on this thread, and that
+                // callback must already see the task as canceled.
+                canceled = true;
+
                 if (webRequest != null)
                     webRequest.Cancel();
-
-                canceled = true;
             }
         }
     }

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using PrileNia.VRHub.Client.Logging;
 using Newtonsoft.Json;
 using PrileNia.VRHub.Client.Utilities;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using PrileNia.VRHub.Client.Logging;
 using Newtonsoft.Json;
 using PrileNia.VRHub.Client.Utilities;
 

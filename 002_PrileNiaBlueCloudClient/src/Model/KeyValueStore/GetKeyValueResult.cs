@@ -143,9 +143,8 @@ namespace PrileNia.BlueCloud.Client.Model.KeyValueStore {
     /// The value as text.
     /// </returns>
     public string GetValueText() {
-      // The value is decoded as ASCII, so bytes above 127 turn into "?". GetValueJson decodes
-      // UTF-8 instead.
-      return Encoding.ASCII.GetString(value);
+      // Decoded as UTF-8, like GetValueJson.
+      return Encoding.UTF8.GetString(value);
     }
 
     /// <returns>
@@ -280,6 +279,8 @@ namespace PrileNia.BlueCloud.Client.Model.KeyValueStore {
       }
     }
 
+    // Replace: the getter hands out a throwaway map when none is set, which the reader would fill.
+    [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
     public Dictionary<string, string> Attributes {
       get {
         // A missing attribute map reads as a new empty dictionary each time, so adding to what

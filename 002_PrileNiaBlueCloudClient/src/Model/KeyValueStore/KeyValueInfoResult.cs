@@ -147,6 +147,8 @@ namespace PrileNia.BlueCloud.Client.Model.KeyValueStore {
     /// <value>
     /// The attributes.
     /// </value>
+    // Replace: the getter hands out a throwaway map when none is set, which the reader would fill.
+    [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
     public Dictionary<string, string> Attributes {
       get {
         // A null map reads as a new empty dictionary each time, so changes to that returned

@@ -181,6 +181,8 @@ namespace PrileNia.BlueCloud.Client.Model.KeyValueStore
                 set => this.expireAt = value;
             }
 
+            // Replace: the getter hands out a throwaway map when none is set, which the reader would fill.
+            [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
             public Dictionary<string, string> Attributes
             {
                 // Reads as an empty map when absent; changes to that empty map are not kept.

@@ -206,8 +206,8 @@ namespace PrileNia.BlueCloud.Client.Model.KeyValueStore
 
             public Builder WithValueText(string value)
             {
-                // Encoded as ASCII, so characters outside it become '?'.
-                return this.WithValue(Encoding.ASCII.GetBytes(value), "text/plain");
+                // Encoded as UTF-8, the encoding GetValueText decodes with.
+                return this.WithValue(Encoding.UTF8.GetBytes(value), "text/plain");
             }
 
             /// <summary>

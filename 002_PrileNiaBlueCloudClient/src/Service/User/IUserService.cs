@@ -44,7 +44,7 @@ namespace PrileNia.BlueCloud.Client.Service.User
                     ResultHandler<DefaultResult> resultHandler, ErrorHandler errorHandler);
 
     /// <summary>
-    /// Uses the same ChangePasswordParameters type as the authorization service.
+    /// Takes Model.User's ChangePasswordParameters (CurrentUsername in the path), not the authorization service's.
     /// </summary>
     void ChangePassword(ServiceContext serviceContext, ChangePasswordParameters changePasswordParameters,
                         ResultHandler<DefaultResult> resultHandler, ErrorHandler errorHandler);

@@ -140,7 +140,7 @@ namespace PrileNia.BlueCloud.Client.Service.Authorization.V1
 
             // New web request (1)
             WebRequestBuilder webRequestBuilder = WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl("{0}/{1}?usernameOrEmail={2}&otp={3}",
-                AUTHORIZATION_SERVICE_PATH, "verifySignedUp", verifySignedUpParameters.UsernameOrEmail, verifySignedUpParameters.Otp));
+                AUTHORIZATION_SERVICE_PATH, "verifySignedUp", System.Uri.EscapeDataString(verifySignedUpParameters.UsernameOrEmail ?? string.Empty), System.Uri.EscapeDataString(verifySignedUpParameters.Otp ?? string.Empty)));
 
             // New POST request (2b)
             webRequestBuilder.WithMethod("POST");
@@ -170,7 +170,7 @@ namespace PrileNia.BlueCloud.Client.Service.Authorization.V1
 
             // New web request (1)
             WebRequestBuilder webRequestBuilder = WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl("{0}/{1}?usernameOrEmail={2}",
-                AUTHORIZATION_SERVICE_PATH, "reverifySignedUp", reverifySignedUpParameters.UsernameOrEmail));
+                AUTHORIZATION_SERVICE_PATH, "reverifySignedUp", System.Uri.EscapeDataString(reverifySignedUpParameters.UsernameOrEmail ?? string.Empty)));
 
             // New POST request (2b)
             webRequestBuilder.WithMethod("POST");
@@ -200,7 +200,7 @@ namespace PrileNia.BlueCloud.Client.Service.Authorization.V1
 
             // New web request (1)
             WebRequestBuilder webRequestBuilder = WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl("{0}/{1}?usernameOrEmail={2}",
-                AUTHORIZATION_SERVICE_PATH, "resetPassword", resetPasswordParameters.UsernameOrEmail));
+                AUTHORIZATION_SERVICE_PATH, "resetPassword", System.Uri.EscapeDataString(resetPasswordParameters.UsernameOrEmail ?? string.Empty)));
 
             // New POST request (2b)
             webRequestBuilder.WithMethod("POST");
@@ -231,7 +231,7 @@ namespace PrileNia.BlueCloud.Client.Service.Authorization.V1
 
             // New web request (1)
             WebRequestBuilder webRequestBuilder = WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl("{0}/{1}?usernameOrEmail={2}&otp={3}",
-                AUTHORIZATION_SERVICE_PATH, "changePassword", changePasswordParameters.UsernameOrEmail, changePasswordParameters.Otp));
+                AUTHORIZATION_SERVICE_PATH, "changePassword", System.Uri.EscapeDataString(changePasswordParameters.UsernameOrEmail ?? string.Empty), System.Uri.EscapeDataString(changePasswordParameters.Otp ?? string.Empty)));
 
             // New POST request (2b)
             webRequestBuilder.WithMethod("POST");

@@ -31,7 +31,7 @@ namespace PrileNia.BlueCloud.Client.Service.Device.V1
 
 			// userId is passed as an argument in both cases but only appears in the URL when
 			// HasUserId is set, since the shorter format has no {2} placeholder.
-			var webRequestBuilder = WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl(getDeviceParameters.HasUserId ? "{0}/{1}?userId={2}" : "{0}/{1}", DEVICE_SERVICE_PATH, getDeviceParameters.DeviceId, getDeviceParameters.UserId));
+			var webRequestBuilder = WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl(getDeviceParameters.HasUserId ? "{0}/{1}?userId={2}" : "{0}/{1}", DEVICE_SERVICE_PATH, Uri.EscapeDataString(getDeviceParameters.DeviceId), Uri.EscapeDataString(getDeviceParameters.UserId ?? string.Empty)));
 			webRequestBuilder.WithMethod("GET");
 			webRequestBuilder.WithHeader("Authorization", serviceContext.GetAttribute<String>("authorization"));
 
@@ -44,7 +44,7 @@ namespace PrileNia.BlueCloud.Client.Service.Device.V1
 
 			// Same rule as GetDevice: without HasUserId the userId argument is ignored and only
 			// the device id is in the path.
-			var webRequestBuilder = WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl(removeDeviceParameters.HasUserId ? "{0}/{1}?userId={2}" : "{0}/{1}", DEVICE_SERVICE_PATH, removeDeviceParameters.DeviceId, removeDeviceParameters.UserId));
+			var webRequestBuilder = WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl(removeDeviceParameters.HasUserId ? "{0}/{1}?userId={2}" : "{0}/{1}", DEVICE_SERVICE_PATH, Uri.EscapeDataString(removeDeviceParameters.DeviceId), Uri.EscapeDataString(removeDeviceParameters.UserId ?? string.Empty)));
 			webRequestBuilder.WithMethod("DELETE");
 			webRequestBuilder.WithHeader("Authorization", serviceContext.GetAttribute<String>("authorization"));
 

@@ -47,7 +47,7 @@ namespace PrileNia.BlueCloud.Client.Service.DeviceAuthorization.V1
 
             // New web request (1)
             WebRequestBuilder webRequestBuilder = WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl("{0}/{1}?deviceId={2}",
-                DEVICE_AUTHORIZATION_SERVICE_PATH, "passcode", getPasscodeParameters.DeviceId));
+                DEVICE_AUTHORIZATION_SERVICE_PATH, "passcode", System.Uri.EscapeDataString(getPasscodeParameters.DeviceId ?? string.Empty)));
 
             // New GET request (2b)
             webRequestBuilder.WithMethod("GET");
@@ -238,11 +238,10 @@ namespace PrileNia.BlueCloud.Client.Service.DeviceAuthorization.V1
             // New web request (1)
             if (userId == null)
             {
-                return WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl("{0}/{1}?deviceId={2}", DEVICE_AUTHORIZATION_SERVICE_PATH, method, deviceId));
+                return WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl("{0}/{1}?deviceId={2}", DEVICE_AUTHORIZATION_SERVICE_PATH, method, System.Uri.EscapeDataString(deviceId ?? string.Empty)));
             }
-            // deviceId and userId are placed into the query as given; the shown code does not
-            // escape them.
-            return WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl("{0}/{1}?deviceId={2}&userId={3}", DEVICE_AUTHORIZATION_SERVICE_PATH, method, deviceId, userId));
+            // deviceId and userId are escaped as query values.
+            return WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl("{0}/{1}?deviceId={2}&userId={3}", DEVICE_AUTHORIZATION_SERVICE_PATH, method, System.Uri.EscapeDataString(deviceId ?? string.Empty), System.Uri.EscapeDataString(userId)));
         }
 
     }

@@ -167,8 +167,8 @@ namespace PrileNia.BlueCloud.Client.Service.User.V1
             webRequestBuilder.WithConditional(registerUserParameters.HasTenantName, 
                                               wrb => wrb.WithHeader("X-Tenant", registerUserParameters.TenantName));
             
-            // The whole parameter object is serialized as the body, tenant fields included, in
-            // addition to the headers.
+            // The parameter object is serialized as the body; its tenant fields are JsonIgnore and
+            // travel only in the headers.
             webRequestBuilder.WithJsonContent(registerUserParameters);
 
             ExecuteWebRequest(webRequestBuilder, resultHandler, errorHandler);
