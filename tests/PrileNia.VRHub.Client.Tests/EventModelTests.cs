@@ -157,5 +157,20 @@ namespace PrileNia.VRHub.Client.Tests
             Assert.Equal(8L, clone.EntityId);
             Assert.False(evt.HasEntityId);
         }
+
+        [Fact]
+        public void EventsTravelOnAStreamWithTheirData()
+        {
+            System.IO.MemoryStream stream = new System.IO.MemoryStream();
+            EventEncoding.Write(stream, Event.NewEvent().withActivity("a::b").withAttribute("note", "Grüße").withData(new byte[] { 1, 2, 3 }).Build());
+            EventEncoding.Write(stream, Event.NewEvent().withActivity("c").Build());
+            stream.Position = 0;
+
+            Event first = EventEncoding.Read(stream);
+            Assert.Equal("Grüße", first.Attributes.Values["note"]);
+            Assert.Equal(new byte[] { 1, 2, 3 }, first.Data.Value);
+            Assert.Equal("c", EventEncoding.Read(stream).Activity);
+            Assert.Null(EventEncoding.Read(stream));
+        }
     }
 }
