@@ -1,6 +1,8 @@
 // Stand-in for the BlueCloud back end, which is not available: the REST paths the client's
 // services call, on 127.0.0.1 only, with all state kept in memory. Each area maps its paths in
-// its own file (Accounts.cs, ...). Meant for local runs and tests, not for production.
+// its own file (Accounts.cs, ...). It also runs the hub stand-in (StandIn.Hub) and serves the
+// same paths over HTTPS with the hub's self-signed certificate, where the gateway to the hub
+// listens (Gateway.cs). Meant for local runs and tests, not for production.
 using System;
 using System.IO;
 using System.Linq;
@@ -20,6 +22,8 @@ using Newtonsoft.Json.Linq;
 
 namespace StandIn.BackEnd
 {
+    using Hub = StandIn.Hub.Hub;
+
     /// <summary>
     /// A running back end stand-in. <see cref="Start"/> returns once it accepts connections;
     /// Dispose stops it.
@@ -30,14 +34,21 @@ namespace StandIn.BackEnd
 
         private readonly State state;
 
-        private BackEnd(WebApplication app, State state, int port)
+        private BackEnd(WebApplication app, State state, Hub hub, int port, int httpsPort)
         {
             this.app = app;
             this.state = state;
+            Hub = hub;
             Port = port;
+            HttpsPort = httpsPort;
         }
 
         public int Port { get; }
+
+        public int HttpsPort { get; }
+
+        /// <summary>The hub stand-in the XR services name in their endpoints.</summary>
+        public Hub Hub { get; }
 
         /// <summary>For example "http://127.0.0.1:5081/" (the services' paths start at the root).</summary>
         public string BaseUrl
@@ -45,12 +56,26 @@ namespace StandIn.BackEnd
             get { return "http://127.0.0.1:" + Port + "/"; }
         }
 
-        /// <summary>Port 0 takes any free port.</summary>
-        public static BackEnd Start(int port)
+        /// <summary>
+        /// For example "https://127.0.0.1:5443/": the same paths plus the gateway, with the hub's
+        /// self-signed certificate.
+        /// </summary>
+        public string HttpsBaseUrl
         {
+            get { return "https://127.0.0.1:" + HttpsPort + "/"; }
+        }
+
+        /// <summary>Port 0 takes any free port (for each of the four).</summary>
+        public static BackEnd Start(int port, int httpsPort = 0, int hubPort = 0, int hubTlsPort = 0)
+        {
+            Hub hub = Hub.Start(hubPort, hubTlsPort);
             WebApplicationBuilder builder = WebApplication.CreateBuilder();
             builder.Logging.ClearProviders();
-            builder.WebHost.ConfigureKestrel(options => options.Listen(IPAddress.Loopback, port));
+            builder.WebHost.ConfigureKestrel(options =>
+            {
+                options.Listen(IPAddress.Loopback, port);
+                options.Listen(IPAddress.Loopback, httpsPort, listen => listen.UseHttps(hub.Certificate));
+            });
             WebApplication app = builder.Build();
             app.Use(HandleErrorsAsync);
 
@@ -65,10 +90,13 @@ namespace StandIn.BackEnd
             Profiles.Map(app, state);
             Tenants.Map(app, state);
             Mail.Map(app, state);
+            ExtendedReality.Map(app, state, hub);
+            Gateway.Map(app, hub);
 
             app.StartAsync().GetAwaiter().GetResult();
-            string address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
-            return new BackEnd(app, state, new Uri(address).Port);
+            Uri[] addresses = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.Select(a => new Uri(a)).ToArray();
+            return new BackEnd(app, state, hub,
+                addresses.First(a => a.Scheme == "http").Port, addresses.First(a => a.Scheme == "https").Port);
         }
 
         /// <summary>
@@ -100,6 +128,8 @@ namespace StandIn.BackEnd
 
         public void Dispose()
         {
+            // The hub first: it closes its connections, so no gateway request holds up the stop.
+            Hub.Dispose();
             app.StopAsync().GetAwaiter().GetResult();
             app.DisposeAsync().AsTask().GetAwaiter().GetResult();
         }

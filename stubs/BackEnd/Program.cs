@@ -1,8 +1,11 @@
 // Stand-in for the BlueCloud back end, command-line entry. Start it from the repository root with
-//   dotnet run --project stubs/BackEnd -- --port 5081
-// (5081 unless given) and point the client's ServiceContext at http://127.0.0.1:5081/.
-// One-time codes and device passcodes are written to this console.
+//   dotnet run --project stubs/BackEnd -- --port 5081 --https-port 5443 --hub-port 5090 --hub-tls-port 5091
+// (each setting optional; those are the defaults) and point the client's ServiceContext at
+// http://127.0.0.1:5081/, or at https://127.0.0.1:5443/ to go through the gateway (BypassOnGateway
+// off; the certificate is the hub's self-signed one). --hub-port is the hub's ws+aes port,
+// --hub-tls-port its wss port. One-time codes and device passcodes are written to this console.
 using System;
+using System.Collections.Generic;
 
 namespace StandIn.BackEnd
 {
@@ -10,10 +13,26 @@ namespace StandIn.BackEnd
     {
         public static int Main(string[] args)
         {
-            int port = args.Length == 2 && args[0] == "--port" ? int.Parse(args[1]) : 5081;
-            using (BackEnd backEnd = BackEnd.Start(port))
+            Dictionary<string, int> settings = new Dictionary<string, int>
             {
-                Console.WriteLine("BlueCloud back end stand-in on {0}; Ctrl+C stops it", backEnd.BaseUrl);
+                ["--port"] = 5081,
+                ["--https-port"] = 5443,
+                ["--hub-port"] = 5090,
+                ["--hub-tls-port"] = 5091
+            };
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                if (!settings.ContainsKey(args[i]))
+                {
+                    Console.Error.WriteLine("Unknown setting '{0}'; known: {1}", args[i], string.Join(", ", settings.Keys));
+                    return 2;
+                }
+                settings[args[i]] = int.Parse(args[i + 1]);
+            }
+            using (BackEnd backEnd = BackEnd.Start(settings["--port"], settings["--https-port"], settings["--hub-port"], settings["--hub-tls-port"]))
+            {
+                Console.WriteLine("BlueCloud back end stand-in on {0} and {1}, hub on ws+aes port {2} and wss port {3}; Ctrl+C stops it",
+                    backEnd.BaseUrl, backEnd.HttpsBaseUrl, backEnd.Hub.AesPort, backEnd.Hub.TlsPort);
                 backEnd.WaitForShutdown();
             }
             return 0;

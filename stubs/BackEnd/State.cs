@@ -133,7 +133,14 @@ namespace StandIn.BackEnd
         /// </summary>
         public User Authenticate(HttpContext context)
         {
-            string header = context.Request.Headers["Authorization"];
+            return Authenticate((string)context.Request.Headers["Authorization"]);
+        }
+
+        /// <summary>
+        /// The user whose valid token the Authorization value ("Bearer &lt;jwt&gt;") carries; 401 otherwise.
+        /// </summary>
+        public User Authenticate(string header)
+        {
             string[] parts = header != null && header.StartsWith("Bearer ") ? header.Substring(7).Split('.') : new string[0];
             if (parts.Length != 3
                 || Base64Url(HMACSHA256.HashData(signingKey, Encoding.ASCII.GetBytes(parts[0] + "." + parts[1]))) != parts[2])

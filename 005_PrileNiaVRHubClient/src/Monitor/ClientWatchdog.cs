@@ -31,6 +31,7 @@ namespace PrileNia.VRHub.Client.Monitor {
 
         public void SetClientInstance(VRHubClientInstance clientInstance) {
             this.clientInstance = clientInstance;
+            SetLastEventReceivedTimeWithNow();
             clientInstance.VRHubClient.EventReceived += HandleEventReceived;
         }
 
@@ -68,6 +69,7 @@ namespace PrileNia.VRHub.Client.Monitor {
             if (IsInactiveTimeout()) {
                 logger.Warn("Connection inactive ... disconnect.");
                 clientInstance.Disconnect(true);
+                return;
             }
             ClientMetric clientMetric = clientInstance.ClientMetric;
             if (clientMetric.Valid) {

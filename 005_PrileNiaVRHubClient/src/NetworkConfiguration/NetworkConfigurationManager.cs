@@ -219,7 +219,7 @@ namespace PrileNia.VRHub.Client.NetworkConfiguration {
         public static SslProtocols ToSslProtocols(this SecurityProtocolType securityProtocol) {
             switch (securityProtocol) {
                 case SecurityProtocolType.SystemDefault:
-                    return SslProtocols.Default;
+                    return SslProtocols.None;
                 case SecurityProtocolType.Ssl3:
                     return SslProtocols.Ssl3;
                 case SecurityProtocolType.Tls:

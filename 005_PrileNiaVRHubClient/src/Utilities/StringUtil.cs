@@ -30,6 +30,14 @@ namespace PrileNia.VRHub.Client.Utilities
         }
 
         /// <summary>
+        /// True for null and for the empty string.
+        /// </summary>
+        public static bool IsEmpty(string value)
+        {
+            return string.IsNullOrEmpty(value);
+        }
+
+        /// <summary>
         /// The text encoded as UTF-8.
         /// </summary>
         public static byte[] GetBytes(string value)

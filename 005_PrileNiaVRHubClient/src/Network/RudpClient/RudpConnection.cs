@@ -118,8 +118,11 @@ namespace PrileNia.VRHub.Client.Network.RudpClient
         {
             Shutdown();
 
-            // Waits for the handler thread; calling this from that thread would deadlock.
-            thread.Join();
+            // Waits for the handler thread, unless called from it.
+            if (Thread.CurrentThread != thread)
+            {
+                thread.Join();
+            }
         }
 
         private void SetSocketParameter(WriteDelegate socketParameterDelegate, String parameter)

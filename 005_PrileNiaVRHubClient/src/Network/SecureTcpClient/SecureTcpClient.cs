@@ -72,7 +72,7 @@ namespace PrileNia.VRHub.Client.Network.SecureTcpClient
                 // certificate; false turns off revocation checking.
                 sslStream.AuthenticateAsClient(
                         connectionParameters.Get("serverName", connectionUrl.Host), null,
-                        ToSslProtocols(SecurityProtocol), false);
+                        SecurityProtocol.ToSslProtocols(), false);
             }
             catch (AuthenticationException exception)
             {

@@ -119,7 +119,10 @@ namespace PrileNia.VRHub.Client.Network.TcpClient
         public void Disconnect()
         {
             Shutdown();
-            thread.Join();
+            if (Thread.CurrentThread != thread)
+            {
+                thread.Join();
+            }
         }
 
         private void SetSocketParameter(WriteDelegate socketParameterDelegate, string parameter)

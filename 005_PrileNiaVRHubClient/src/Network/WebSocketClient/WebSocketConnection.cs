@@ -111,8 +111,7 @@ namespace PrileNia.VRHub.Client.Network.WebSocketClient
 
             if (!(headers.ContainsKey("Sec-WebSocket-Accept") && WebSocketConnection.CheckSecWebSocketAccept(secWebSocketKey, headers["Sec-WebSocket-Accept"])))
             {
-                logger.Debug("Web socket connection not accepted");
-                connection.Disconnect();
+                throw new IOException("Web socket connection not accepted: " + response);
             }
 
             webSocketStream = new WebSocketStream(stream);

@@ -67,9 +67,9 @@ namespace PrileNia.VRHub.Client.Network.WebSocketClient
             if (payloadWriteBufferLength > 0)
             {
 				WriteFrame(payloadWriteBuffer, payloadWriteBufferLength);
-                stream.Flush();
                 payloadWriteBufferLength = 0;
             }
+            stream.Flush();
         }
 
         public override int ReadByte()
@@ -82,7 +82,7 @@ namespace PrileNia.VRHub.Client.Network.WebSocketClient
             }
             else
             {
-                return result;
+                return -1;
             }
         }
 
@@ -90,7 +90,7 @@ namespace PrileNia.VRHub.Client.Network.WebSocketClient
         {
             if (eof)
             {
-                return -1;
+                return 0;
             }
 
             if (payloadRead >= payloadLength)
@@ -142,7 +142,7 @@ namespace PrileNia.VRHub.Client.Network.WebSocketClient
                     logger.Debug("Web socket disconnected: {0}", closeReason);
 
                     eof = true;
-                    return -1;
+                    return 0;
                 }
             }
 
