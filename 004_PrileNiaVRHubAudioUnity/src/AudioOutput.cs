@@ -215,6 +215,9 @@ namespace PrileNia.VRHub.Audio.Unity
             // The stream is closed before unsubscribing, and repeated calls do nothing.
             if (!disposed)
             {
+                // The worker waits in the reader's Read, which only the reader's Dispose (or a new
+                // AudioInfo) ends, so the reader is disposed first.
+                audioOutputReader.Dispose();
                 CloseStream();
                 audioOutputReader.AudioInfoHandler -= AudioInfoHandler;
                 disposed = true;

@@ -89,7 +89,7 @@ namespace PrileNia.VRHub.Client
 		/// <summary>
 		/// Opens the transport connection and returns; the WebSocket upgrade and the reading run
 		/// on the connection's thread. Does nothing when connected. Throws when the host cannot be
-		/// reached or the scheme is not supported (rudp+ws+aes).
+		/// reached.
 		/// </summary>
 		public void Connect()
 		{

@@ -65,10 +65,10 @@ namespace StandIn.BackEnd
             get { return "https://127.0.0.1:" + HttpsPort + "/"; }
         }
 
-        /// <summary>Port 0 takes any free port (for each of the four).</summary>
-        public static BackEnd Start(int port, int httpsPort = 0, int hubPort = 0, int hubTlsPort = 0)
+        /// <summary>Port 0 takes any free port (for each of the five; hubRudpPort is UDP).</summary>
+        public static BackEnd Start(int port, int httpsPort = 0, int hubPort = 0, int hubTlsPort = 0, int hubRudpPort = 0)
         {
-            Hub hub = Hub.Start(hubPort, hubTlsPort);
+            Hub hub = Hub.Start(hubPort, hubTlsPort, hubRudpPort);
             WebApplicationBuilder builder = WebApplication.CreateBuilder();
             builder.Logging.ClearProviders();
             builder.WebHost.ConfigureKestrel(options =>

@@ -1,9 +1,9 @@
 // Stand-in for the BlueCloud back end: the extended-reality control plane (/v1/xr/service), for a
 // signed-in caller (X-TenantControl is accepted and changes nothing). The service registry is
 // read at start from services.json next to the program; each endpoint's port is the hub's
-// (ws+aes: its AES port, wss: its TLS port) and its location scheme://host:port. Connections
-// and their metrics are the hub's live ones. Secrets posted here are handed to the hub by id,
-// and the hub checks access tokens here.
+// (ws+aes: its AES port, wss: its TLS port, rudp+ws+aes: its UDP port) and its location
+// scheme://host:port. Connections and their metrics are the hub's live ones. Secrets posted here
+// are handed to the hub by id, and the hub checks access tokens here.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,6 +27,7 @@ namespace StandIn.BackEnd
                 string scheme = (string)endpoint["scheme"];
                 int port = scheme == "ws+aes" ? hub.AesPort
                     : scheme == "wss" ? hub.TlsPort
+                    : scheme == "rudp+ws+aes" ? hub.RudpPort
                     : throw new InvalidOperationException("services.json: unknown endpoint scheme '" + scheme + "'");
                 endpoint["port"] = port;
                 endpoint["location"] = scheme + "://" + (string)endpoint["host"] + ":" + port;

@@ -1,6 +1,7 @@
 // Stand-in for the VR Hub server (the XR service instance) that part 005's client talks to, on
-// loopback: ws+aes (TCP, AES frames, HTTP upgrade, WebSocket frames) and wss (TLS with a
-// self-signed certificate, HTTP upgrade, WebSocket frames), events in 005's EventEncoding. It
+// loopback: ws+aes (TCP, AES frames, HTTP upgrade, WebSocket frames), wss (TLS with a
+// self-signed certificate, HTTP upgrade, WebSocket frames) and rudp+ws+aes (reliable UDP, then as
+// ws+aes; RudpListener.cs), events in 005's EventEncoding. It
 // answers authorize, ping, <entity>::lock|audio|audioInfo::get|getOrCreate|delete and
 // history::get from the state it keeps and relays every other event to the other connections of
 // the same world. A plain stand-in, nothing more.
@@ -42,6 +43,7 @@ namespace StandIn.Hub
         private long lastEntityId;
         private TcpListener aesListener;
         private TcpListener tlsListener;
+        private RudpListener rudpListener;
 
         private Hub()
         {
@@ -52,6 +54,9 @@ namespace StandIn.Hub
 
         /// <summary>wss: TLS with Certificate, HTTP upgrade, WebSocket frames.</summary>
         public int TlsPort { get; private set; }
+
+        /// <summary>rudp+ws+aes: reliable UDP, AES frames, HTTP upgrade, WebSocket frames.</summary>
+        public int RudpPort { get; private set; }
 
         public X509Certificate2 Certificate { get; private set; }
 
@@ -80,7 +85,7 @@ namespace StandIn.Hub
         }
 
         /// <summary>Listens on 127.0.0.1 (port 0 = any free port); returns once listening.</summary>
-        public static Hub Start(int aesPort, int tlsPort)
+        public static Hub Start(int aesPort, int tlsPort, int rudpPort = 0)
         {
             Hub hub = new Hub();
             using (RSA key = RSA.Create(2048))
@@ -101,6 +106,8 @@ namespace StandIn.Hub
             hub.tlsListener = new TcpListener(IPAddress.Loopback, tlsPort);
             hub.tlsListener.Start();
             hub.TlsPort = ((IPEndPoint)hub.tlsListener.LocalEndpoint).Port;
+            hub.rudpListener = new RudpListener(rudpPort, socket => hub.Upgrade(socket.Stream, () => socket.Stream, socket.Close, true));
+            hub.RudpPort = hub.rudpListener.Port;
             new Thread(() => hub.Accept(hub.aesListener, true)) { IsBackground = true }.Start();
             new Thread(() => hub.Accept(hub.tlsListener, false)) { IsBackground = true }.Start();
             return hub;
@@ -136,6 +143,7 @@ namespace StandIn.Hub
             {
                 connection.Close();
             }
+            rudpListener.Dispose();
         }
 
         private void Accept(TcpListener listener, bool aes)
@@ -151,19 +159,25 @@ namespace StandIn.Hub
                 {
                     return;
                 }
-                new Thread(() => Upgrade(client, aes)) { IsBackground = true }.Start();
+                new Thread(() => Upgrade(client, () =>
+                {
+                    client.NoDelay = true;
+                    return client.GetStream();
+                }, client.Close, aes)) { IsBackground = true }.Start();
             }
         }
 
-        /// <summary>The transport, the HTTP upgrade, then the connection's events.</summary>
-        private void Upgrade(TcpClient client, bool aes)
+        /// <summary>
+        /// The transport (a TCP connection, or a reliable UDP socket's stream), the HTTP upgrade,
+        /// then the connection's events; close ends the transport.
+        /// </summary>
+        private void Upgrade(IDisposable client, Func<Stream> transport, Action close, bool aes)
         {
             using (client)
             {
                 try
                 {
-                    client.NoDelay = true;
-                    Stream stream = client.GetStream();
+                    Stream stream = transport();
                     if (aes)
                     {
                         stream = new AesFrameStream(stream, Secrets);
@@ -192,7 +206,7 @@ namespace StandIn.Hub
                     HubConnection connection = null;
                     if (requestLine.Length == 3 && requestLine[0] == "GET" && key != null)
                     {
-                        connection = Open(requestLine[1], authorization, client.Close, out status);
+                        connection = Open(requestLine[1], authorization, close, out status);
                     }
                     if (connection == null)
                     {

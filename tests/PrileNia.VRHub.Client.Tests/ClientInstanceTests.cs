@@ -132,11 +132,11 @@ namespace PrileNia.VRHub.Client.Tests
         }
 
         [Fact]
-        public void RudpSchemeFailsAtConnect()
+        public void RudpSchemeFailsAtConnectWhenNobodyListens()
         {
             VRHubClientInstance instance = VRHubClientInstance.NewInstance(Configuration("rudp+ws+aes").Build());
 
-            Assert.Throws<NotSupportedException>(() => instance.Connect());
+            Assert.Equal(SocketError.ConnectionRefused, Assert.Throws<SocketException>(() => instance.Connect()).SocketErrorCode);
             Assert.False(instance.Connected);
         }
 

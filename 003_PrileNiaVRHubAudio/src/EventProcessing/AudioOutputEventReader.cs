@@ -9,12 +9,38 @@ namespace PrileNia.VRHub.Audio.EventProcessing
 {
     public class AudioOutputEventReader : IAudioOutputReader
     {
-        public event AudioInfoHandler AudioInfoHandler;
+        /// <summary>
+        /// The hub may answer the constructor's request before a handler is added, so a handler
+        /// added once the info is known is called with it at once.
+        /// </summary>
+        public event AudioInfoHandler AudioInfoHandler
+        {
+            add
+            {
+                lock (audioInfoLock)
+                {
+                    audioInfoHandler += value;
+                    if (audioInfo != null)
+                    {
+                        value(this, audioInfo);
+                    }
+                }
+            }
+            remove
+            {
+                lock (audioInfoLock)
+                {
+                    audioInfoHandler -= value;
+                }
+            }
+        }
         public event StartEventReceivedHandler StartEventReceivedHandler;
 
         private const string AUDIO_INFO_ACTIVITY_PATTERN = "^(.*)::audioInfo(::created|::updated|::deleted)?$";
 
         private AudioInfo audioInfo;
+        private AudioInfoHandler audioInfoHandler;
+        private object audioInfoLock = new object();
         private BlockingQueue<Event> audioEvents = new BlockingQueue<Event>();
         private EventBus eventBus;
         private Subscription entitySubscription;
@@ -45,7 +71,11 @@ namespace PrileNia.VRHub.Audio.EventProcessing
                 },
                 delegate (object sender, Event evt)
                 {
-                    ProcessAudioInfoEvent(evt);
+                    // Together with the add accessor, so a handler hears of each info once.
+                    lock (audioInfoLock)
+                    {
+                        ProcessAudioInfoEvent(evt);
+                    }
                 }
             );
             audioDataSubscription = eventBus.Subscribe(
@@ -102,9 +132,9 @@ namespace PrileNia.VRHub.Audio.EventProcessing
                     frequency, channels, sampleSize);
             }
 
-            if (AudioInfoHandler != null && !object.Equals(audioInfo, oldAudioInfo))
+            if (audioInfoHandler != null && !object.Equals(audioInfo, oldAudioInfo))
             {
-                AudioInfoHandler(this, audioInfo);
+                audioInfoHandler(this, audioInfo);
                 if (oldAudioInfo != null)
                 {
                     audioEvents.Enqueue(null);

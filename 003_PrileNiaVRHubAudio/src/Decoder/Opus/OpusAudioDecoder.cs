@@ -1,4 +1,4 @@
-using Concentus.Structs;
+using Concentus;
 using System;
 
 namespace PrileNia.VRHub.Audio.Decoder.Opus
@@ -9,7 +9,7 @@ namespace PrileNia.VRHub.Audio.Decoder.Opus
 
         private AudioInfo audioInfo;
         private int frameSize;
-        private OpusDecoder decoder;
+        private IOpusDecoder decoder;
 
         public OpusAudioDecoder(AudioInfo audioInfo)
         {
@@ -22,7 +22,7 @@ namespace PrileNia.VRHub.Audio.Decoder.Opus
                 throw new ArgumentException("Invalid sample size");
             }
 
-            decoder = OpusDecoder.Create(audioInfo.Frequency, audioInfo.Channels);
+            decoder = OpusCodecFactory.CreateDecoder(audioInfo.Frequency, audioInfo.Channels);
         }
 
         public int Decode(AudioBuffer audioBuffer, byte[] audioData, int audioDataLength)
@@ -38,7 +38,7 @@ namespace PrileNia.VRHub.Audio.Decoder.Opus
                 {
                     break;
                 }
-                sampleIndex += decoder.Decode(audioData, audioDataIndex, length, audioBuffer.SampleBuffer, sampleIndex, frameSize, false);
+                sampleIndex += decoder.Decode(audioData.AsSpan(audioDataIndex, length), audioBuffer.SampleBuffer.AsSpan(sampleIndex), frameSize, false);
                 audioDataIndex += length;
             }
 

@@ -1,5 +1,5 @@
+using Concentus;
 using Concentus.Enums;
-using Concentus.Structs;
 using System;
 
 namespace PrileNia.VRHub.Audio.Encoder.Opus
@@ -10,7 +10,7 @@ namespace PrileNia.VRHub.Audio.Encoder.Opus
 
         private AudioInfo audioInfo;
         private int frameSize;
-        private OpusEncoder encoder;
+        private IOpusEncoder encoder;
 
         public OpusAudioEncoder(AudioInfo audioInfo)
         {
@@ -23,7 +23,7 @@ namespace PrileNia.VRHub.Audio.Encoder.Opus
                 throw new ArgumentException("Invalid sample size");
             }
 
-            encoder = OpusEncoder.Create(audioInfo.Frequency, audioInfo.Channels, (int) audioInfo.AudioType == (int) AudioType.VOICE ? OpusApplication.OPUS_APPLICATION_VOIP : OpusApplication.OPUS_APPLICATION_AUDIO);
+            encoder = OpusCodecFactory.CreateEncoder(audioInfo.Frequency, audioInfo.Channels, (int) audioInfo.AudioType == (int) AudioType.VOICE ? OpusApplication.OPUS_APPLICATION_VOIP : OpusApplication.OPUS_APPLICATION_AUDIO);
             encoder.Bitrate = audioInfo.CompressionInfo.Bitrate;
         }
 
@@ -34,7 +34,7 @@ namespace PrileNia.VRHub.Audio.Encoder.Opus
 
             while (sampleIndex < audioBuffer.SampleBufferLength)
             {
-                int length = encoder.Encode(audioBuffer.SampleBuffer, sampleIndex, frameSize, audioData, audioDataIndex + 1, audioDataLength - audioDataIndex - 1);
+                int length = encoder.Encode(audioBuffer.SampleBuffer.AsSpan(sampleIndex), frameSize, audioData.AsSpan(audioDataIndex + 1), audioDataLength - audioDataIndex - 1);
                 audioData[audioDataIndex] = Convert.ToByte(length);
                 audioDataIndex += length + 1;
                 sampleIndex += frameSize;

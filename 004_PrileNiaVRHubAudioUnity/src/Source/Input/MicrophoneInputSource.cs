@@ -58,6 +58,11 @@ namespace PrileNia.VRHub.Audio.Unity.Source.Input
 
         public bool Read(AudioBuffer audioBuffer)
         {
+            // A muted source has no clip to read from.
+            if (microphone == null)
+            {
+                return false;
+            }
             int position = Microphone.GetPosition(device);
             // A smaller position means the clip wrapped. Read must be called at least once a
             // second, or a wrap is missed.
@@ -185,6 +190,10 @@ namespace PrileNia.VRHub.Audio.Unity.Source.Input
             }
             // Looping, one second long, so the position wraps once a second at this frequency.
             microphone = Microphone.Start(device, true, 1, frequency);
+            // A new clip records from position 0, so reading starts there again.
+            readAbsolutePosition = 0;
+            previousPosition = 0;
+            loopCounter = 0;
         }
 
         private void StopRecording()

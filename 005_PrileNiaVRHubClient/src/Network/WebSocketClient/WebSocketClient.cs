@@ -6,9 +6,10 @@ namespace PrileNia.VRHub.Client.Network.WebSocketClient
 {
     /// <summary>
     /// WebSocket over the transport the URL scheme names: ws+aes over TCP (AES frames below the
-    /// upgrade), wss over TLS. Connected and Connection are raised with the WebSocketConnection
-    /// once the upgrade is accepted, on the connection's thread; Disconnected always follows when
-    /// the transport connection ends.
+    /// upgrade), wss over TLS, rudp+ws+aes over reliable UDP (AES frames as for ws+aes).
+    /// Connected and Connection are raised with the WebSocketConnection once the upgrade is
+    /// accepted, on the connection's thread; Disconnected always follows when the transport
+    /// connection ends.
     /// </summary>
     public class WebSocketClient : INetworkClient, NetworkClientHandler, IDisposable
     {
@@ -34,6 +35,9 @@ namespace PrileNia.VRHub.Client.Network.WebSocketClient
                     break;
                 case NetworkClientScheme.WSS:
                     networkClient = new SecureTcpClient.SecureTcpClient(connectionUrl, connectionParameters);
+                    break;
+                case NetworkClientScheme.RUDP_WS_AES:
+                    networkClient = new RudpClient.RudpClient(connectionUrl, connectionParameters);
                     break;
                 default:
                     throw new NotSupportedException("Scheme not supported yet: " + connectionUrl.Scheme);

@@ -1,0 +1,204 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using PrileNia.BlueCloud.Client.Model;
+using PrileNia.BlueCloud.Client.Model.Authorization;
+using PrileNia.BlueCloud.Client.Model.ExtendedReality;
+using PrileNia.BlueCloud.Client.Service;
+using PrileNia.BlueCloud.Client.Service.Authorization.V1;
+using PrileNia.BlueCloud.Client.Service.ExtendedRealityService.V1;
+using PrileNia.VRHub.Client.EventModel;
+using PrileNia.VRHub.Client.EventProcessing;
+using PrileNia.VRHub.Client.NetworkConfiguration;
+using PrileNia.VRHub.Client.Utilities.Concurrent;
+using StandIn.BackEnd;
+using Xunit;
+using NetworkConfig = PrileNia.VRHub.Client.NetworkConfiguration.NetworkConfiguration;
+
+namespace PrileNia.VRHub.Client.Tests
+{
+    /// <summary>
+    /// Service calls against the back end stand-in the way a caller makes them (copied from the
+    /// BlueCloud client tests), and the steps of joining a hub instance through 002.
+    /// </summary>
+    internal static class Calls
+    {
+        public const string Password = "Secret-123";
+
+        public static readonly TimeSpan Timeout = TimeSpan.FromSeconds(15);
+
+        public static readonly ExtendedRealityService Xr = ServiceFactory.CreateService<ExtendedRealityService>();
+
+        /// <summary>The result of the call's result handler; fails if the error handler runs or neither does.</summary>
+        public static T Result<T>(Action<ResultHandler<T>, ErrorHandler> call)
+        {
+            (T result, ErrorResult error, bool failed) = Await(call);
+            Assert.False(failed, "the error handler ran: " + error);
+            return result;
+        }
+
+        /// <summary>The ErrorResult of the call's error handler; fails if the result handler runs.</summary>
+        public static ErrorResult Error<T>(Action<ResultHandler<T>, ErrorHandler> call)
+        {
+            (T result, ErrorResult error, bool failed) = Await(call);
+            Assert.True(failed, "the result handler ran: " + result);
+            return error;
+        }
+
+        private static (T result, ErrorResult error, bool failed) Await<T>(Action<ResultHandler<T>, ErrorHandler> call)
+        {
+            T result = default(T);
+            ErrorResult error = null;
+            bool failed = false;
+            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            {
+                call((sender, r) => { result = r; done.Set(); }, (sender, e) => { error = e; failed = true; done.Set(); });
+                Assert.True(done.Wait(Timeout), "no handler ran within " + Timeout);
+            }
+            return (result, error, failed);
+        }
+
+        /// <summary>
+        /// Signs up, verifies and signs in <paramref name="username"/> against the stand-in at
+        /// <paramref name="baseUrl"/> (default: its http address): a context holding the token.
+        /// </summary>
+        public static ServiceContext SignedIn(BackEnd backEnd, string username, string baseUrl = null)
+        {
+            ServiceContext context = ServiceFactory.CreateServiceContext(new Uri(baseUrl ?? backEnd.BaseUrl));
+            AuthorizationService auth = ServiceFactory.CreateService<AuthorizationService>();
+            Result<DefaultResult>((ok, fail) => auth.SignUp(context, SignUpParameters.NewSignUpParameters()
+                .WithUsername(username).WithEmail(username + "@example.com").WithPassword(Password).WithFullname("Test User").Build(), ok, fail));
+            Result<DefaultResult>((ok, fail) => auth.VerifySignedUp(context, VerifySignedUpParameters.NewVerifySignedUpParameters()
+                .WithUsernameOrEmail(username).WithOtp(backEnd.LastOneTimeCode(username)).Build(), ok, fail));
+            Result<SignInResult>((ok, fail) => auth.SignIn(context, SignInParameters.NewSignInParameters()
+                .WithUsernameOrEmail(username).WithPassword(Password).Build(), ok, fail));
+            return context;
+        }
+
+        public static DiscoverServiceResult Discover(ServiceContext context, string instanceName)
+        {
+            return Result<DiscoverServiceResult>((ok, fail) => Xr.DiscoverService(context, DiscoverServiceParameters.NewDiscoverServiceParameters()
+                .WithInstanceName(instanceName).WithInstanceType("default").Build(), ok, fail));
+        }
+
+        /// <summary>
+        /// Discovers the instance, exchanges a secret (skipped locally for wss) and creates the
+        /// client, for the scheme given or else the configured one; <paramref name="tune"/>
+        /// changes the configuration 002 made (ping and watchdog times).
+        /// </summary>
+        public static VRHubClientInstance Create(ServiceContext context, string instanceName, string scheme = null,
+            Action<VRHubClientInstanceConfiguration.Builder> tune = null)
+        {
+            DiscoverServiceResult discovered = Discover(context, instanceName);
+            ClientInstanceParameters.Builder parameters = scheme == null ? discovered.GetClientInstanceParameters() : discovered.GetClientInstanceParameters(scheme);
+            Result<ExchangeSecretResult>((ok, fail) => Xr.GenerateAndExchangeSecret(context, parameters, ExchangeSecretParameters.NewExchangeSecretParameters().Build(), ok, fail));
+            VRHubClientInstance instance = null;
+            Xr.CreateClientInstance(context, parameters, (sender, created) => instance = created);
+            if (tune != null)
+            {
+                VRHubClientInstanceConfiguration made = instance.Configuration;
+                VRHubClientInstanceConfiguration.Builder builder = VRHubClientInstanceConfiguration.NewVRHubInstanceConfiguration()
+                    .WithName(made.Name).WithConnectionUrl(made.ConnectionUrl).WithConnectionParameters(made.ConnectionParameters);
+                tune(builder);
+                instance.Configuration = builder.Build();
+            }
+            return instance;
+        }
+
+        /// <summary><see cref="Create"/>, then ConnectToInstance (connect and authorize).</summary>
+        public static Member Connect(ServiceContext context, string instanceName, string scheme = null,
+            Action<VRHubClientInstanceConfiguration.Builder> tune = null)
+        {
+            VRHubClientInstance instance = Create(context, instanceName, scheme, tune);
+            Xr.ConnectToInstance(context, instance);
+            return new Member(context, instance);
+        }
+
+        public static bool WaitFor(Func<bool> condition, double seconds = 5)
+        {
+            Stopwatch stopwatch = Stopwatch.StartNew();
+            while (!condition() && stopwatch.Elapsed.TotalSeconds < seconds)
+            {
+                Thread.Sleep(20);
+            }
+            return condition();
+        }
+    }
+
+    /// <summary>
+    /// A connected client instance and every event it receives but pongs, in order.
+    /// </summary>
+    internal sealed class Member : IDisposable
+    {
+        public readonly ServiceContext Context;
+
+        public readonly VRHubClientInstance Instance;
+
+        public readonly BlockingQueue<Event> Received = new BlockingQueue<Event>();
+
+        public Member(ServiceContext context, VRHubClientInstance instance)
+        {
+            Context = context;
+            Instance = instance;
+            instance.EventBus.Subscribe(evt => evt.Activity != "pong", (sender, evt) => Received.Enqueue(evt));
+        }
+
+        public EventBus Bus
+        {
+            get { return Instance.EventBus; }
+        }
+
+        /// <summary>The next received event the match accepts (skipping others), or null after the timeout.</summary>
+        public Event Next(Func<Event, bool> match, double seconds = 5)
+        {
+            Stopwatch stopwatch = Stopwatch.StartNew();
+            for (double left = seconds; left > 0; left = seconds - stopwatch.Elapsed.TotalSeconds)
+            {
+                Event evt = Received.Dequeue(left);
+                if (evt != null && match(evt))
+                {
+                    return evt;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Sends a request in the world that the hub answers to this client alone, and waits for
+        /// the answer: the hub then counts this client in the world.
+        /// </summary>
+        public void Join(long worldId)
+        {
+            Event answer = Bus.RequestReply(Event.NewEvent().withActivity("join::lock::get").withWorldId(worldId).withEntityId(0)
+                .withCorrelationIdAutoGuid().Build(), 5);
+            Assert.NotNull(answer);
+            Assert.Equal("join::lock::deleted", answer.Activity);
+        }
+
+        public void Dispose()
+        {
+            Calls.Xr.DisconnectFromInstance(Context, Instance);
+        }
+    }
+
+    /// <summary>
+    /// Keeps the process-wide network settings and puts them back on Dispose.
+    /// </summary>
+    internal sealed class NetworkSettings : IDisposable
+    {
+        private readonly NetworkConfig saved = NetworkConfig.NewNetworkConfiguration()
+            .WithSkipCertificateValidation(NetworkConfigurationManager.SkipCertificateValidation)
+            .WithSecurityProtocol(NetworkConfigurationManager.SecurityProtocol)
+            .WithServiceConnectionLimit(NetworkConfigurationManager.ServiceConnectionLimit)
+            .WithBypassOnGateway(NetworkConfigurationManager.BypassOnGateway)
+            .WithProxy(NetworkConfigurationManager.Proxy)
+            .WithClient(NetworkConfigurationManager.Client)
+            .WithBandwidthControl(NetworkConfigurationManager.BandwidthControl)
+            .Build();
+
+        public void Dispose()
+        {
+            NetworkConfigurationManager.NetworkConfiguration = saved;
+        }
+    }
+}
