@@ -133,9 +133,9 @@ namespace Jalmemex.Tests
 
                 string output = Run(server, "ConfirmPackageUpdate()\n");
 
-                Assert.Matches("Downloading update\\.\\.\\. [3-8][0-9]%", output);
                 Assert.Contains("Download 100%", output);
                 Assert.Contains("Installing package...", output);
+                Assert.Contains("[feedback] Installing update, please wait...", output);
             }
         }
 
