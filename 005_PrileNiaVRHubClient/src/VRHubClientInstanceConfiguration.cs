@@ -1,18 +1,13 @@
-using PrileNia.VRHub.Client.NetworkConfiguration;
 using System;
 using System.Collections.Generic;
 
 namespace PrileNia.VRHub.Client
 {
 	/// <summary>
-	/// What a VRHubClientInstance connects to and how it watches the connection. Build() checks
-	/// that the URL is absolute with a known scheme, that an *aes scheme has its five AES
-	/// parameters and that the times are positive.
+	/// What a VRHubClientInstance connects to and how it watches the connection.
 	/// </summary>
 	public class VRHubClientInstanceConfiguration
 	{
-		private static readonly string[] AES_PARAMETERS = { "secretId", "aesReadKey", "aesReadNonce", "aesWriteKey", "aesWriteNonce" };
-
 		private string name;
 		private string connectionUrl;
 		private Dictionary<string, string> connectionParameters;
@@ -149,26 +144,6 @@ namespace PrileNia.VRHub.Client
 
 			public VRHubClientInstanceConfiguration Build()
 			{
-				Uri uri;
-				if (!Uri.TryCreate(connectionUrl, UriKind.Absolute, out uri))
-				{
-					throw new ArgumentException("Connection URL missing or not absolute: " + connectionUrl);
-				}
-				uri.Scheme.ToNetworkClientScheme();
-				if (uri.Scheme.EndsWith("aes"))
-				{
-					foreach (string parameter in AES_PARAMETERS)
-					{
-						if (!connectionParameters.ContainsKey(parameter) || connectionParameters[parameter] == null)
-						{
-							throw new ArgumentException("Connection parameter missing for scheme " + uri.Scheme + ": " + parameter);
-						}
-					}
-				}
-				if (pingIntervalInSec <= 0 || watchdogIntervalInSec <= 0 || inactiveTimeoutInSec <= 0 || latencyThresholdInSec <= 0)
-				{
-					throw new ArgumentException("Ping interval, watchdog interval and timeouts have to be positive");
-				}
 				return new VRHubClientInstanceConfiguration(this);
 			}
 		}

@@ -33,20 +33,11 @@ namespace Jalmemex.AdvancedPackageManager
 
         private readonly AdvancedPackageManagerFacadeConfig config;
         private PackageManager packageManager;
-        private IPropertyManager propertyManager;
-        private Exception initializationError;
+        private Platform platform;
 
         private AdvancedPackageManagerFacade(AdvancedPackageManagerFacadeConfig config)
         {
             this.config = config;
-            try
-            {
-                Initialize();
-            }
-            catch (Exception exception)
-            {
-                initializationError = exception;
-            }
         }
 
         public static IAdvancedPackageManagerFacade NewInstance(AdvancedPackageManagerFacadeConfig config)
@@ -54,11 +45,14 @@ namespace Jalmemex.AdvancedPackageManager
             return new AdvancedPackageManagerFacade(config);
         }
 
+        /// <summary>
+        /// Called at the start of each operation, inside its error handling.
+        /// </summary>
         private void Initialize()
         {
             ConfigFile configFile = JsonConvert.DeserializeObject<ConfigFile>(File.ReadAllText(config.Config));
 
-            propertyManager = new PropertyManager();
+            IPropertyManager propertyManager = new PropertyManager();
             propertyManager.AddProperties(configFile.Properties);
             propertyManager.AddProperties(config.Properties);
             propertyManager.SetProperty("installationType", config.InstallationType.ToString());
@@ -66,23 +60,15 @@ namespace Jalmemex.AdvancedPackageManager
             CommandFactory commandFactory = new CommandFactory(propertyManager);
             commandFactory.CreateCommand(commandFactory.CreateCommandContext(), GetEnvironmentVariablesCommand.NAME, null, null).Execute();
 
-            Platform platform = commandFactory.CreateCommandContext().Platform;
-            foreach (KeyValuePair<Platform, ICommandFactory> platformCommandFactory in config.CommandFactories)
+            platform = commandFactory.CreateCommandContext().Platform;
+            ICommandFactory platformCommandFactory;
+            if (config.CommandFactories.TryGetValue(platform, out platformCommandFactory))
             {
-                if (platformCommandFactory.Key.Equals(platform))
-                {
-                    commandFactory.AddCommandFactory(platformCommandFactory.Value);
-                }
-            }
-
-            string repositoryType = config.Repository.ToString();
-            if (!configFile.RemoteRepositories.ContainsKey(repositoryType))
-            {
-                throw new ArgumentException("No remote repository configured for '" + repositoryType + "'");
+                commandFactory.AddCommandFactory(platformCommandFactory);
             }
 
             IRemoteRepository remoteRepository = RepositoryFactory.GetRemoteRepository(RepositoryConfiguration.NewRepositoryConfiguration()
-                .WithLocation(propertyManager.ResolvePropertyValue<string>(configFile.RemoteRepositories[repositoryType]))
+                .WithLocation(propertyManager.ResolvePropertyValue<string>(configFile.RemoteRepositories[config.Repository.ToString()]))
                 .Build());
             ILocalRepository localRepository = RepositoryFactory.GetLocalRepository(RepositoryConfiguration.NewRepositoryConfiguration()
                 .WithLocation(propertyManager.ResolvePropertyValue<string>(configFile.LocalRepository))
@@ -101,13 +87,12 @@ namespace Jalmemex.AdvancedPackageManager
         {
             try
             {
-                CheckInitialized();
-                Platform platform = Platform.FromStringShortFormat(propertyManager.GetProperty<string>("platform"));
+                Initialize();
 
                 List<ListPackagesResult.PackageItem> items = new List<ListPackagesResult.PackageItem>();
                 foreach (Package package in packageManager.GetPackages())
                 {
-                    if (package.MatchTags(tags ?? new List<string>()) && package.MatchPlatform(platform))
+                    if (package.MatchTags(tags) && package.MatchPlatform(platform))
                     {
                         items.Add(new ListPackagesResult.PackageItem(package,
                             packageManager.IsPackageInstalled(package) ? InstallationStatus.INSTALLED : InstallationStatus.UNINSTALLED));
@@ -125,7 +110,7 @@ namespace Jalmemex.AdvancedPackageManager
         {
             try
             {
-                CheckInitialized();
+                Initialize();
                 Package package = FindPackage(name, version);
                 packageManager.InstallPackage(package, progressChangedEventHandler);
                 return new InstallPackageResult(package);
@@ -140,7 +125,7 @@ namespace Jalmemex.AdvancedPackageManager
         {
             try
             {
-                CheckInitialized();
+                Initialize();
                 Package package = FindPackage(name, version);
                 packageManager.UninstallPackage(package);
                 return new UninstallPackageResult(package);
@@ -151,21 +136,13 @@ namespace Jalmemex.AdvancedPackageManager
             }
         }
 
-        private void CheckInitialized()
-        {
-            if (initializationError != null)
-            {
-                throw initializationError;
-            }
-        }
-
         /// <summary>
-        /// The package of this name and version, or with Version.LATEST the highest version of
-        /// that name.
+        /// The package of this name, version and platform, or with Version.LATEST the highest
+        /// version of that name.
         /// </summary>
         private Package FindPackage(string name, string version)
         {
-            List<Package> packages = packageManager.GetPackages().Where(package => package.Name == name).ToList();
+            List<Package> packages = packageManager.GetPackages().Where(package => package.Name == name && package.MatchPlatform(platform)).ToList();
             Package found = null;
 
             if (version == Model.Version.LATEST)

@@ -15,7 +15,7 @@ using UnityEngine.UI;
 ///
 /// Example (the package manager reads JALMEMEX_HOME and JALMEMEX_SERVER, see its config file):
 ///   printf 'ConfirmPackageUpdate()\n' | dotnet run --project examples/Launcher -- \
-///       --versionUrl http://localhost:8080/version --packageName my-app --selectedRepository HTTP \
+///       --versionUrl http://127.0.0.1:5080/version --packageName demo-app --selectedRepository HTTP \
 ///       --version 1.0.0.0
 /// </summary>
 public static class Program

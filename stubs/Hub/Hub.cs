@@ -16,7 +16,6 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
@@ -65,10 +64,9 @@ namespace StandIn.Hub
 
         /// <summary>
         /// "Bearer &lt;jwt&gt;" -> the user, or null to refuse. Checked for the Authorization header
-        /// of the upgrade (when sent) and for the authorize event. The default reads the JWT
-        /// payload (userId, sub, email) without checking it; null lets everyone in.
+        /// of the upgrade (when sent) and for the authorize event; set by the back end.
         /// </summary>
-        public Func<string, HubUser> Authorize { get; set; } = DecodeToken;
+        public Func<string, HubUser> Authorize { get; set; }
 
         /// <summary>When true the hub sends no events at all (replies and relays).</summary>
         public bool Silent { get; set; }
@@ -238,7 +236,7 @@ namespace StandIn.Hub
             {
                 return null;
             }
-            if (authorization != null && Authorize != null)
+            if (authorization != null)
             {
                 user = Authorize(authorization);
                 status = "401 Unauthorized";
@@ -287,8 +285,8 @@ namespace StandIn.Hub
             if (activity == "authorize")
             {
                 evt.Attributes.Values.TryGetValue("accessToken", out string token);
-                HubUser user = Authorize == null ? connection.User : Authorize(token);
-                if (user == null && Authorize != null)
+                HubUser user = Authorize(token);
+                if (user == null)
                 {
                     connection.Close();
                 }
@@ -430,28 +428,6 @@ namespace StandIn.Hub
             {
                 connection.Send(evt);
             }
-        }
-
-        private static HubUser DecodeToken(string authorization)
-        {
-            try
-            {
-                string token = authorization.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? authorization.Substring(7).Trim() : authorization;
-                string payload = token.Split('.')[1].Replace('-', '+').Replace('_', '/');
-                using (JsonDocument claims = JsonDocument.Parse(Convert.FromBase64String(payload.PadRight(payload.Length + (4 - payload.Length % 4) % 4, '='))))
-                {
-                    return new HubUser(Claim(claims, "userId"), Claim(claims, "sub"), Claim(claims, "email"));
-                }
-            }
-            catch (Exception)
-            {
-                return null;
-            }
-        }
-
-        private static string Claim(JsonDocument claims, string name)
-        {
-            return claims.RootElement.TryGetProperty(name, out JsonElement value) ? value.ToString() : null;
         }
 
         private static string ReadLine(Stream stream)

@@ -8,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Jalmemex.AdvancedPackageManager.Model;
@@ -33,9 +32,6 @@ namespace StandIn
     public sealed class Server : IDisposable
     {
         private const string CatalogFileName = "packages.json";
-
-        // File names the launcher can ask for: <Name>_<Version>_<Platform>.zip, no path parts.
-        private static readonly Regex ZipName = new Regex("^[A-Za-z0-9._-]+\\.zip$");
 
         private readonly WebApplication app;
         private int stopped;
@@ -212,19 +208,13 @@ namespace StandIn
             {
                 return new List<Package>();
             }
-            return JsonConvert.DeserializeObject<List<Package>>(File.ReadAllText(catalog)) ?? new List<Package>();
+            return JsonConvert.DeserializeObject<List<Package>>(File.ReadAllText(catalog));
         }
 
         private static async Task HandleFileAsync(HttpContext context, string folder, string fileName)
         {
-            if (fileName != CatalogFileName && !ZipName.IsMatch(fileName))
-            {
-                await WriteErrorAsync(context, 404, "Only " + CatalogFileName + " and <Name>_<Version>_<Platform>.zip are served");
-                return;
-            }
-
             FileInfo file = new FileInfo(Path.Combine(folder, fileName));
-            if (!file.Exists || !string.Equals(file.DirectoryName, folder.TrimEnd(Path.DirectorySeparatorChar), StringComparison.Ordinal))
+            if (!file.Exists)
             {
                 await WriteErrorAsync(context, 404, "No file '" + fileName + "' in the repository");
                 return;

@@ -117,7 +117,8 @@ namespace Jalmemex.Tests
                 Assert.Contains("Package (1.0.0) is uninstalled", output);
                 Assert.False(Directory.Exists(packages.Installed("Jalmemex/demo-app/1.0.0")));
                 Assert.Contains("Shutting down launcher", output);
-                Assert.True(File.Exists(packages.Installed("Jalmemex/demo-app/1.1.0/files/started.txt")));
+                // The launcher quits a second after starting the script, which may still be running.
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => File.Exists(packages.Installed("Jalmemex/demo-app/1.1.0/files/started.txt")), 10000));
             }
         }
 

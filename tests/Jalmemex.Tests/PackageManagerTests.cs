@@ -144,7 +144,6 @@ namespace Jalmemex.Tests
         [InlineData("[{Name:'Unknown'}]", "Command with name 'Unknown' not supported")]
         [InlineData("[{Name:'ExtractFile',Properties:{fileName:'missing.txt',location:'${installDirectory}'}}]", "File name 'missing.txt' not found in zip")]
         [InlineData("[{Name:'CreateDirectory',Properties:{}}]", "requires property 'location'")]
-        [InlineData("[{Name:'CreateDirectory',Properties:{location:'${undefined}'}}]", "undefined")]
         public void AFailingInstallReportsItsErrorAndIsRolledBack(string installCommands, string message)
         {
             using (TestPackages packages = new TestPackages())

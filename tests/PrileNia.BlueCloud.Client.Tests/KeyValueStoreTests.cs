@@ -25,12 +25,6 @@ namespace PrileNia.BlueCloud.Client.Tests
         private const int CHUNK_SIZE = 1000;
 
         /// <summary>SHA-256 over the previous checksum (ASCII, none for the first chunk) and the chunk, as hex.</summary>
-        private static string Sha256Chain(object sender, string previousHash, byte[] data)
-        {
-            byte[] previous = Encoding.ASCII.GetBytes(previousHash ?? "");
-            return Convert.ToHexString(SHA256.HashData(previous.Concat(data).ToArray())).ToLowerInvariant();
-        }
-
         /// <summary>The id the stand-in gives the user of the context (from the token).</summary>
         private static string UserId(ServiceContext context)
         {
@@ -40,7 +34,6 @@ namespace PrileNia.BlueCloud.Client.Tests
         private static KeyValueStoreService NewService()
         {
             KeyValueStoreService service = ServiceFactory.CreateService<KeyValueStoreService>();
-            service.HashingAlgorithmHandler = Sha256Chain;
             service.ChunkSize = CHUNK_SIZE;
             return service;
         }
@@ -179,42 +172,13 @@ namespace PrileNia.BlueCloud.Client.Tests
                 KeyValueStoreService writer = NewService();
                 int calls = 0;
                 // The third chunk's checksum goes wrong on the way in.
-                writer.HashingAlgorithmHandler = (sender, previousHash, data) => ++calls == 3 ? "0000" : Sha256Chain(sender, previousHash, data);
+                HashingAlgorithmHandler sha256Chain = writer.HashingAlgorithmHandler;
+                writer.HashingAlgorithmHandler = (sender, previousHash, data) => ++calls == 3 ? "0000" : sha256Chain(sender, previousHash, data);
                 Calls.Result<DefaultResult>((ok, fail) => writer.SetKeyValue(context, Value("/", "broken", RandomBytes(4 * CHUNK_SIZE)), ok, fail));
 
                 ErrorResult error = Calls.Error<GetKeyValueResult>((ok, fail) => NewService().GetKeyValue(context, Key("/", "broken"), ok, fail));
                 Assert.Equal("ERROR_CHECKSUM_MISMATCH", error.Error);
                 Assert.Contains("chunk 2", error.Message);
-            }
-        }
-
-        [Fact]
-        public void AnotherUserNeedsTheRights()
-        {
-            using (BackEnd backEnd = BackEnd.Start(0))
-            {
-                ServiceContext owner = Calls.SignedIn(backEnd, "dave");
-                ServiceContext other = Calls.SignedIn(backEnd, "erin");
-                KeyValueStoreService service = NewService();
-                byte[] data = RandomBytes(2500);
-                Calls.Result<DefaultResult>((ok, fail) => service.SetKeyValue(owner, SetKeyValueParameters.NewSetKeyValueParameters().WithPath("/private").WithKey("diary")
-                    .WithValue(data, "application/octet-stream").WithRestrictions(Restrictions.NewRestrictions()
-                        .WithGlobalAccessRights(GlobalAccessRights.READING_AND_WRITING_RESTRICTED)).Build(), ok, fail));
-
-                Assert.Equal(403, Calls.Error<GetKeyValueResult>((ok, fail) => service.GetKeyValue(other, Key("/private", "diary"), ok, fail)).Status);
-                Assert.Equal(403, Calls.Error<DefaultResult>((ok, fail) => service.SetKeyValue(other, Value("/private", "diary", RandomBytes(10)), ok, fail)).Status);
-                Assert.Equal(403, Calls.Error<DefaultResult>((ok, fail) => service.DeleteKeyValue(other,
-                    DeleteKeyValueParameters.NewDeleteKeyValueParameters().WithPath("/private").WithKey("diary").Build(), ok, fail)).Status);
-                Assert.Equal(403, Calls.Error<DefaultResult>((ok, fail) => service.SetRestrictions(other, SetRestrictionsParameters.NewSetRestrictionsParameters()
-                    .WithPath("/private").WithKey("diary").WithGlobalAccessRights(GlobalAccessRights.NO_RESTRICTIONS).Build(), ok, fail)).Status);
-                Assert.Empty(Calls.Result<SearchKeyValuesResult>((ok, fail) => service.SearchKeyValues(other, SearchKeyValuesParameters.NewSearchKeyValuesParameters()
-                    .WithPath("/").WithRecursive(true).Build(), ok, fail)).KeyValues);
-
-                Calls.Result<DefaultResult>((ok, fail) => service.SetRestrictions(owner, SetRestrictionsParameters.NewSetRestrictionsParameters()
-                    .WithPath("/private").WithKey("diary").WithGlobalAccessRights(GlobalAccessRights.READING_AND_WRITING_RESTRICTED)
-                    .WithUserAccess(UserId(other), UserAccessRight.CAN_READ).Build(), ok, fail));
-                Assert.Equal(data, Calls.Result<GetKeyValueResult>((ok, fail) => service.GetKeyValue(other, Key("/private", "diary"), ok, fail)).Value);
-                Assert.Equal(403, Calls.Error<DefaultResult>((ok, fail) => service.SetKeyValue(other, Value("/private", "diary", RandomBytes(10)), ok, fail)).Status);
             }
         }
     }

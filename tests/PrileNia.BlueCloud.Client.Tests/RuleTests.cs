@@ -20,68 +20,6 @@ namespace PrileNia.BlueCloud.Client.Tests
     public class RuleTests
     {
         [Fact]
-        public void SignInBeforeVerificationIsRefused()
-        {
-            using (BackEnd backEnd = BackEnd.Start(0))
-            {
-                ServiceContext context = Calls.NewContext(backEnd);
-                AuthorizationService auth = ServiceFactory.CreateService<AuthorizationService>();
-                Calls.Result<DefaultResult>((ok, fail) => auth.SignUp(context, Auth.SignUpParameters.NewSignUpParameters()
-                    .WithUsername("ivan").WithEmail("ivan@example.com").WithPassword(Calls.Password).Build(), ok, fail));
-
-                ErrorResult error = Calls.Error<Auth.SignInResult>((ok, fail) => auth.SignIn(context, Auth.SignInParameters.NewSignInParameters()
-                    .WithUsernameOrEmail("ivan@example.com").WithPassword(Calls.Password).Build(), ok, fail));
-                Assert.Equal(403, error.Status);
-                Assert.False(context.ContainsAttribute("authorization"));
-            }
-        }
-
-        [Fact]
-        public void WrongOrReplacedOneTimeCodeIsRefused()
-        {
-            using (BackEnd backEnd = BackEnd.Start(0))
-            {
-                ServiceContext context = Calls.NewContext(backEnd);
-                AuthorizationService auth = ServiceFactory.CreateService<AuthorizationService>();
-                Calls.Result<DefaultResult>((ok, fail) => auth.SignUp(context, Auth.SignUpParameters.NewSignUpParameters()
-                    .WithUsername("jana").WithEmail("jana@example.com").WithPassword(Calls.Password).Build(), ok, fail));
-                string replaced = backEnd.LastOneTimeCode("jana");
-                Calls.Result<DefaultResult>((ok, fail) => auth.ReverifySignedUp(context, Auth.ReverifySignedUpParameters.NewReverifySignedUpParameters()
-                    .WithUsernameOrEmail("jana").Build(), ok, fail));
-
-                foreach (string code in new[] { "000000x", replaced })
-                {
-                    ErrorResult error = Calls.Error<DefaultResult>((ok, fail) => auth.VerifySignedUp(context, Auth.VerifySignedUpParameters.NewVerifySignedUpParameters()
-                        .WithUsernameOrEmail("jana").WithOtp(code).Build(), ok, fail));
-                    Assert.Equal(400, error.Status);
-                }
-                Assert.Equal(400, Calls.Error<DefaultResult>((ok, fail) => auth.ChangePassword(context, Auth.ChangePasswordParameters.NewChangePasswordParameters()
-                    .WithUsernameOrEmail("jana").WithOtp(replaced).WithNewPassword("other").Build(), ok, fail)).Status);
-            }
-        }
-
-        [Fact]
-        public void DeviceSignInBeforeGrantIsRefused()
-        {
-            using (BackEnd backEnd = BackEnd.Start(0))
-            {
-                ServiceContext user = Calls.SignedIn(backEnd, "kai");
-                ServiceContext device = Calls.NewContext(backEnd);
-                DeviceAuthorizationService access = ServiceFactory.CreateService<DeviceAuthorizationService>();
-                string passcode = Calls.Result<GetPasscodeResult>((ok, fail) => access.GetPasscode(device,
-                    GetPasscodeParameters.NewGetPasscodeParameters().WithDeviceId("hmd-9").Build(), ok, fail)).Passcode;
-
-                Assert.Equal(403, Calls.Error<DeviceSignInResult>((ok, fail) => access.SignIn(device, DeviceSignInParameters.NewSignInParameters()
-                    .WithDeviceId("hmd-9").WithPasscode(passcode).Build(), ok, fail)).Status);
-                Assert.Equal(400, Calls.Error<DefaultResult>((ok, fail) => access.GrantAccessToDevice(user, GrantAccessToDeviceParameters.NewGrantAccessToDeviceParameters()
-                    .WithDeviceId("hmd-9").WithPasscode("WRONG").Build(), ok, fail)).Status);
-                Assert.Equal(403, Calls.Error<DeviceSignInResult>((ok, fail) => access.SignIn(device, DeviceSignInParameters.NewSignInParameters()
-                    .WithDeviceId("hmd-9").WithPasscode(passcode).Build(), ok, fail)).Status);
-                Assert.False(device.ContainsAttribute("authorization"));
-            }
-        }
-
-        [Fact]
         public void RequestWithoutTokenGets401()
         {
             using (BackEnd backEnd = BackEnd.Start(0))

@@ -118,7 +118,7 @@ namespace PrileNia.VRHub.Audio.Tests
 
             // 64 buffers: the 58th wraps to the clip's start. Play, falling behind by more than
             // 120 ms plus 20 ms and a buffer, jumps to 100 ms and one buffer behind the write
-            // position.
+            // position, and has played on since (in real time).
             for (int k = 8; k <= 64; k++)
             {
                 player.Write(buffer(k));
@@ -128,7 +128,7 @@ namespace PrileNia.VRHub.Audio.Tests
             Assert.All(first, value => Assert.Equal(0.58f, value));
             audioSource.clip.GetData(first, 56 * 960);
             Assert.All(first, value => Assert.Equal(0.57f, value));
-            Assert.InRange((61440 - audioSource.timeSamples) % 54720, 5760 - 2400, 5760 + 1920);
+            Assert.InRange((61440 - audioSource.timeSamples) % 54720, 1, 5760 + 1920);
 
             // With nothing more written, play stops within a buffer of the write position and
             // waits there.

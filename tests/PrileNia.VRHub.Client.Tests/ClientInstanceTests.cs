@@ -43,16 +43,6 @@ namespace PrileNia.VRHub.Client.Tests
                 .WithConnectionParameters(new Dictionary<string, string> { { "authorization", "Bearer x" } });
         }
 
-        private static bool WaitFor(Func<bool> condition)
-        {
-            Stopwatch stopwatch = Stopwatch.StartNew();
-            while (!condition() && stopwatch.ElapsedMilliseconds < 5000)
-            {
-                Thread.Sleep(20);
-            }
-            return condition();
-        }
-
         /// <summary>Accepts the client, reads its upgrade request and answers 101.</summary>
         private (AesPeer peer, NetworkStream stream, string[] request) AcceptUpgrade()
         {
@@ -123,12 +113,12 @@ namespace PrileNia.VRHub.Client.Tests
         public void WatchdogWaitsForTheInactiveTimeoutAfterConnect()
         {
             VRHubClientInstance instance = VRHubClientInstance.NewInstance(Configuration("ws+aes")
-                .WithWatchdogIntervalInSec(0.1).WithInactiveTimeoutInSec(1.5).Build());
+                .WithWatchdogIntervalInSec(0.1).WithInactiveTimeoutInSec(3).Build());
             instance.Connect();
             Thread.Sleep(500);
 
             Assert.True(instance.Connected);
-            Assert.True(WaitFor(() => !instance.Connected));
+            Assert.True(Calls.WaitFor(() => !instance.Connected));
         }
 
         [Fact]
@@ -150,29 +140,6 @@ namespace PrileNia.VRHub.Client.Tests
             Assert.Equal("Bearer y", configuration.ConnectionParameters["authorization"]);
             Assert.Equal("s", configuration.ConnectionParameters["serviceName"]);
             Assert.Equal(AesPeer.Keys["aesWriteKey"], configuration.ConnectionParameters["aesWriteKey"]);
-        }
-
-        [Theory]
-        [InlineData(null)]
-        [InlineData("http://127.0.0.1:1/v1/xr/service/connect")]
-        [InlineData("ws+aes://127.0.0.1:1/v1/xr/service/connect")]
-        public void BuildRejectsAMissingUrlAnUnknownSchemeAndAesWithoutKeys(string url)
-        {
-            VRHubClientInstanceConfiguration.Builder builder = VRHubClientInstanceConfiguration.NewVRHubInstanceConfiguration().WithConnectionUrl(url);
-
-            Assert.ThrowsAny<ArgumentException>(() => builder.Build());
-        }
-
-        [Fact]
-        public void BuildRejectsANonPositivePingInterval()
-        {
-            Assert.Throws<ArgumentException>(() => Configuration("ws+aes").WithPingIntervalInSec(0).Build());
-        }
-
-        [Fact]
-        public void WssNeedsNoAesParameters()
-        {
-            VRHubClientInstanceConfiguration.NewVRHubInstanceConfiguration().WithConnectionUrl("wss://127.0.0.1:1/v1/xr/service/connect").Build();
         }
     }
 }

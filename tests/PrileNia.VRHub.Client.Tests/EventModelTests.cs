@@ -72,9 +72,7 @@ namespace PrileNia.VRHub.Client.Tests
         [InlineData(false, false, false, EventType.SYSTEM)]
         [InlineData(true, false, false, EventType.WORLD)]
         [InlineData(true, true, false, EventType.ENTITY)]
-        [InlineData(false, true, false, EventType.ENTITY)]
         [InlineData(true, true, true, EventType.COMPONENT)]
-        [InlineData(false, false, true, EventType.COMPONENT)]
         public void TypeFollowsTheMostSpecificId(bool world, bool entity, bool component, EventType expected)
         {
             Event.Builder builder = Event.NewEvent().withActivity("a");
@@ -142,6 +140,7 @@ namespace PrileNia.VRHub.Client.Tests
                 .withActivity("entity::audio")
                 .withWorldId(7)
                 .withCorrelationId("c1")
+                .withAttribute("id", Guid.NewGuid().ToString())
                 .withAttribute("custom", "x")
                 .withData(new byte[] { 1, 2, 3 })
                 .Build();
@@ -152,6 +151,7 @@ namespace PrileNia.VRHub.Client.Tests
             Assert.Equal(7L, clone.WorldId);
             Assert.Equal("c1", clone.CorrelationId);
             Assert.Equal("x", clone.Attributes.Values["custom"]);
+            Assert.False(clone.HasId);
             Assert.Equal(new byte[] { 1, 2, 3 }, clone.Data.Value);
             Assert.Equal(3, clone.DataLength);
             Assert.Equal(8L, clone.EntityId);

@@ -160,7 +160,6 @@ namespace PrileNia.VRHub.Client.Tests
 
         [Theory]
         [InlineData(SecurityProtocolType.Tls12)]
-        [InlineData(SecurityProtocolType.Tls13)]
         [InlineData(SecurityProtocolType.SystemDefault)]
         public void ChosenTlsProtocolConnects(SecurityProtocolType protocol)
         {

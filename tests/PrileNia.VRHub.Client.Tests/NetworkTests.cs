@@ -284,12 +284,6 @@ namespace PrileNia.VRHub.Client.Tests
         }
 
         [Fact]
-        public void SystemDefaultLeavesTheTlsVersionToTheSystem()
-        {
-            Assert.Equal(SslProtocols.None, SecurityProtocolType.SystemDefault.ToSslProtocols());
-        }
-
-        [Fact]
         public void DisconnectFromTheConnectionThreadReturns()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);

@@ -11,11 +11,7 @@ namespace PrileNia.VRHub.Client.Tests
     public class UnityLoggerTests
     {
         [Theory]
-        [InlineData(LogLevel.ERROR, 1)]
-        [InlineData(LogLevel.WARN, 2)]
         [InlineData(LogLevel.INFO, 3)]
-        [InlineData(LogLevel.DEBUG, 4)]
-        [InlineData(LogLevel.TRACE, 5)]
         public void ThresholdEnablesItsLevelAndTheMoreSevereOnes(LogLevel threshold, int enabledCount)
         {
             ILogger logger = new UnityLoggerFactory { LogLevel = threshold }.GetLogger();

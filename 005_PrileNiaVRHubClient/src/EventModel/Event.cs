@@ -13,10 +13,10 @@ namespace PrileNia.VRHub.Client.EventModel
         // Cloning
         public Builder toBuilder()
         {
-            // Every field of an event is an attribute, so copying the attributes copies them all;
-            // Data is immutable, we can just copy it
+            // Every field of an event is an attribute; the copy is a new event, so it takes neither
+            // id nor timestamp. Data is immutable, we can just copy it
             return NewEvent()
-                .withAttributes(attributes.Values)
+                .withAttributes(attributes.GetValues(new HashSet<string>() { ID.Key, TIMESTAMP.Key }))
                 .withData(data.Value, data.Length);
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using Newtonsoft.Json;
+using PrileNia.VRHub.Client.Utilities;
 
 namespace PrileNia.VRHub.Client.EventModel
 {
@@ -54,21 +55,15 @@ namespace PrileNia.VRHub.Client.EventModel
 			return builder.Build();
 		}
 
+		/// <summary>
+		/// The next count bytes; null when the stream ends before them.
+		/// </summary>
 		private static byte[] ReadExactly(Stream stream, int count)
 		{
 			byte[] buffer = new byte[count];
-			for (int offset = 0; offset < count;)
+			if (StreamUtil.Read(stream, buffer, 0, count) == -1)
 			{
-				int read = stream.Read(buffer, offset, count - offset);
-				if (read <= 0)
-				{
-					if (offset == 0)
-					{
-						return null;
-					}
-					throw new EndOfStreamException();
-				}
-				offset += read;
+				return null;
 			}
 			return buffer;
 		}

@@ -1,4 +1,7 @@
 using System;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using PrileNia.BlueCloud.Client.Model;
 using PrileNia.BlueCloud.Client.Model.KeyValueStore;
 using PrileNia.BlueCloud.Client.Web;
@@ -9,9 +12,8 @@ namespace PrileNia.BlueCloud.Client.Service.KeyValueStore.V1
     /// <summary>
     /// Key-value store over the /v1/keyvalue endpoints. Values are sent and read in chunks, one
     /// request per chunk, each carrying a checksum chained from the one before by
-    /// <see cref="HashingAlgorithmHandler"/>, which the caller has to set before a transfer.
-    /// A transfer canceled through its task calls no handler, like any request of
-    /// AbstractService canceled before it is sent.
+    /// <see cref="HashingAlgorithmHandler"/>. A transfer canceled through its task calls no
+    /// handler.
     /// </summary>
     public class KeyValueStoreService : AbstractService, IKeyValueStoreService
     {
@@ -23,9 +25,10 @@ namespace PrileNia.BlueCloud.Client.Service.KeyValueStore.V1
 
         /// <summary>
         /// Hash over the previous chunk's checksum and the chunk bytes; the first chunk gets null
-        /// as previous hash. Writer and readers of a value have to use the same function.
+        /// as previous hash. Writer and readers of a value have to use the same function; SHA-256
+        /// of both, in hex, unless set.
         /// </summary>
-        public HashingAlgorithmHandler HashingAlgorithmHandler { get; set; }
+        public HashingAlgorithmHandler HashingAlgorithmHandler { get; set; } = Sha256Chain;
 
         /// <summary>Size in bytes of the chunks an upload is split into; 1 MiB unless set.</summary>
         public int ChunkSize { get; set; } = DEFAULT_CHUNK_SIZE;
@@ -79,9 +82,6 @@ namespace PrileNia.BlueCloud.Client.Service.KeyValueStore.V1
 
             ExecuteWebRequest<GetKeyValueResult>(webAsyncTask, webRequestBuilder, (sender, chunk) =>
             {
-                if (webAsyncTask.IsCanceled)
-                    return;
-
                 // The info of the first answer holds the layout of all chunks.
                 KeyValueInfoResult info = getKeyValueResult.HasInfo ? getKeyValueResult.Info : chunk.Info;
                 if (!getKeyValueResult.Process(chunk, info, previousHash, HashingAlgorithmHandler))
@@ -114,7 +114,7 @@ namespace PrileNia.BlueCloud.Client.Service.KeyValueStore.V1
                     getKeyValueResult.Checksum = chunk.Checksum;
                     resultHandler(this, getKeyValueResult);
                 }
-            }, CancelableErrorHandler(webAsyncTask, errorHandler));
+            }, errorHandler);
         }
 
         public IAsyncTask SetKeyValue(ServiceContext serviceContext, SetKeyValueParameters setKeyValueParameters,
@@ -158,12 +158,10 @@ namespace PrileNia.BlueCloud.Client.Service.KeyValueStore.V1
 
             ExecuteWebRequest<DefaultResult>(webAsyncTask, webRequestBuilder, (sender, result) =>
             {
-                if (webAsyncTask.IsCanceled)
-                    return;
-
                 if (progressHandler != null)
                     progressHandler(this, new Progress(numberOfChunks > 0 ? Math.Min(1.0, (double) (chunkNumber + 1) / numberOfChunks) : 1.0));
 
+                // A cancel from the progress handler stops here as well.
                 if (webAsyncTask.IsCanceled)
                     return;
 
@@ -177,19 +175,13 @@ namespace PrileNia.BlueCloud.Client.Service.KeyValueStore.V1
                 {
                     resultHandler(this, result);
                 }
-            }, CancelableErrorHandler(webAsyncTask, errorHandler));
+            }, errorHandler);
         }
 
-        /// <summary>
-        /// An error answer that arrives after the cancel is not passed on.
-        /// </summary>
-        private static ErrorHandler CancelableErrorHandler(WebAsyncTask webAsyncTask, ErrorHandler errorHandler)
+        private static string Sha256Chain(object sender, string previousHash, byte[] data)
         {
-            return (sender, errorResult) =>
-            {
-                if (!webAsyncTask.IsCanceled)
-                    errorHandler(sender, errorResult);
-            };
+            byte[] previous = Encoding.ASCII.GetBytes(previousHash ?? "");
+            return Convert.ToHexString(SHA256.HashData(previous.Concat(data).ToArray())).ToLowerInvariant();
         }
 
         public void DeleteKeyValue(ServiceContext serviceContext, DeleteKeyValueParameters deleteKeyValueParameters,
