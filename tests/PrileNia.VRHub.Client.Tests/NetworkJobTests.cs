@@ -194,7 +194,7 @@ namespace PrileNia.VRHub.Client.Tests
                     .WithName("bulk").WithData(text).Build(), ok, fail));
                 double elapsed = upload.Elapsed.TotalSeconds;
 
-                // Guava's warm-up: a cold limiter stores rate * (W/2 + 2W/(1 + coldFactor)) bytes,
+                // Warm-up: a cold limiter stores rate * (W/2 + 2W/(1 + coldFactor)) bytes,
                 // spent in 1.5 W; the rest go at the stable rate. The last 8 KiB block is not
                 // waited for. Ideal: 2.24 s (1.42 s at the stable rate throughout).
                 const double rate = 100000;
