@@ -20,6 +20,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
 using PrileNia.VRHub.Client.EventModel;
+using PrileNia.VRHub.Client.Utilities;
 
 namespace StandIn.Hub
 {
@@ -187,9 +188,9 @@ namespace StandIn.Hub
                         stream = ssl;
                     }
 
-                    string[] requestLine = (ReadLine(stream) ?? "").Split(' ');
+                    string[] requestLine = (StreamUtil.ReadLine(stream) ?? "").Split(' ');
                     Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                    for (string line = ReadLine(stream); !string.IsNullOrEmpty(line); line = ReadLine(stream))
+                    for (string line = StreamUtil.ReadLine(stream); !string.IsNullOrEmpty(line); line = StreamUtil.ReadLine(stream))
                     {
                         int colon = line.IndexOf(':');
                         if (colon > 0)
@@ -428,20 +429,6 @@ namespace StandIn.Hub
             {
                 connection.Send(evt);
             }
-        }
-
-        private static string ReadLine(Stream stream)
-        {
-            List<byte> line = new List<byte>();
-            for (int b = stream.ReadByte(); b != '\n'; b = stream.ReadByte())
-            {
-                if (b < 0)
-                {
-                    return line.Count == 0 ? null : Encoding.UTF8.GetString(line.ToArray());
-                }
-                line.Add((byte)b);
-            }
-            return Encoding.UTF8.GetString(line.ToArray()).TrimEnd('\r');
         }
 
         private static void WriteLines(Stream stream, params string[] lines)
