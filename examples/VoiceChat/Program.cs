@@ -67,8 +67,8 @@ public static class Program
 
         using (BackEnd backEnd = BackEnd.Start(0))
         {
-            VRHubClientInstance bob = Connect(backEnd, "bob");
-            VRHubClientInstance alice = Connect(backEnd, "alice");
+            VRHubClientInstance bob = Connect(backEnd, "bob", WorldId);
+            VRHubClientInstance alice = Connect(backEnd, "alice", WorldId);
 
             Listener listener = new Listener
             {
@@ -127,9 +127,10 @@ public static class Program
 
     /// <summary>
     /// Signs the user up and in, then connects a client of the world service's lobby and enters
-    /// the world (its history, which also makes the hub send it the world's events).
+    /// the world (its history, which also makes the hub send it the world's events). The audio
+    /// tests join their worlds through it too.
     /// </summary>
-    private static VRHubClientInstance Connect(BackEnd backEnd, string username)
+    public static VRHubClientInstance Connect(BackEnd backEnd, string username, long worldId)
     {
         ServiceContext context = ServiceFactory.CreateServiceContext(new Uri(backEnd.BaseUrl));
         AuthorizationService authorization = ServiceFactory.CreateService<AuthorizationService>();
@@ -149,13 +150,13 @@ public static class Program
         VRHubClientInstance client = Await<VRHubClientInstance>((ok, fail) => extendedReality.CreateClientInstance(context, parameters, ok));
         extendedReality.ConnectToInstance(context, client);
 
-        Event done = client.EventBus.RequestReply(Event.NewEvent().withActivity("history::get").withWorldId(WorldId)
+        Event done = client.EventBus.RequestReply(Event.NewEvent().withActivity("history::get").withWorldId(worldId)
             .withCorrelationIdAutoGuid().Build(), Timeout.TotalSeconds);
         if (done == null)
         {
             throw new TimeoutException(username + " did not enter the world");
         }
-        Console.WriteLine(username + " is in world " + WorldId);
+        Console.WriteLine(username + " is in world " + worldId);
         return client;
     }
 
