@@ -11,9 +11,10 @@ namespace PrileNia.BlueCloud.Client.Tests
 {
     /// <summary>
     /// Waits for the handler pair of a service call, and signs users up and in against the
-    /// back end stand-in, the way a caller does it through ServiceFactory.
+    /// back end stand-in, the way a caller does it through ServiceFactory. The VR hub client's
+    /// tests build their helpers on it.
     /// </summary>
-    public static class Calls
+    public class Calls
     {
         public const string Password = "Secret-123";
 
@@ -65,11 +66,12 @@ namespace PrileNia.BlueCloud.Client.Tests
         /// <summary>
         /// Signs up <paramref name="username"/> (e-mail username@example.com, password
         /// <see cref="Password"/>) in the default tenant, verifies with the one-time code the
-        /// stand-in logged and signs in: a new context holding the token.
+        /// stand-in logged and signs in: a new context holding the token, on the stand-in's http
+        /// address unless <paramref name="baseUrl"/> names another.
         /// </summary>
-        public static ServiceContext SignedIn(BackEnd backEnd, string username, string fullname = "Test User")
+        public static ServiceContext SignedIn(BackEnd backEnd, string username, string fullname = "Test User", string baseUrl = null)
         {
-            ServiceContext context = NewContext(backEnd);
+            ServiceContext context = baseUrl == null ? NewContext(backEnd) : ServiceFactory.CreateServiceContext(new Uri(baseUrl));
             AuthorizationService auth = ServiceFactory.CreateService<AuthorizationService>();
             Result<DefaultResult>((ok, fail) => auth.SignUp(context, SignUpParameters.NewSignUpParameters()
                 .WithUsername(username).WithEmail(username + "@example.com").WithPassword(Password).WithFullname(fullname).Build(), ok, fail));

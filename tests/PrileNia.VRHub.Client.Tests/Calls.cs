@@ -2,10 +2,8 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using PrileNia.BlueCloud.Client.Model;
-using PrileNia.BlueCloud.Client.Model.Authorization;
 using PrileNia.BlueCloud.Client.Model.ExtendedReality;
 using PrileNia.BlueCloud.Client.Service;
-using PrileNia.BlueCloud.Client.Service.Authorization.V1;
 using PrileNia.BlueCloud.Client.Service.ExtendedRealityService.V1;
 using PrileNia.VRHub.Client.EventModel;
 using PrileNia.VRHub.Client.EventProcessing;
@@ -18,62 +16,12 @@ using NetworkConfig = PrileNia.VRHub.Client.NetworkConfiguration.NetworkConfigur
 namespace PrileNia.VRHub.Client.Tests
 {
     /// <summary>
-    /// Service calls against the back end stand-in the way a caller makes them (copied from the
-    /// BlueCloud client tests), and the steps of joining a hub instance through 002.
+    /// The BlueCloud client tests' service calls, and the steps of joining a hub instance
+    /// through 002.
     /// </summary>
-    internal static class Calls
+    internal class Calls : PrileNia.BlueCloud.Client.Tests.Calls
     {
-        public const string Password = "Secret-123";
-
-        public static readonly TimeSpan Timeout = TimeSpan.FromSeconds(15);
-
         public static readonly ExtendedRealityService Xr = ServiceFactory.CreateService<ExtendedRealityService>();
-
-        /// <summary>The result of the call's result handler; fails if the error handler runs or neither does.</summary>
-        public static T Result<T>(Action<ResultHandler<T>, ErrorHandler> call)
-        {
-            (T result, ErrorResult error, bool failed) = Await(call);
-            Assert.False(failed, "the error handler ran: " + error);
-            return result;
-        }
-
-        /// <summary>The ErrorResult of the call's error handler; fails if the result handler runs.</summary>
-        public static ErrorResult Error<T>(Action<ResultHandler<T>, ErrorHandler> call)
-        {
-            (T result, ErrorResult error, bool failed) = Await(call);
-            Assert.True(failed, "the result handler ran: " + result);
-            return error;
-        }
-
-        private static (T result, ErrorResult error, bool failed) Await<T>(Action<ResultHandler<T>, ErrorHandler> call)
-        {
-            T result = default(T);
-            ErrorResult error = null;
-            bool failed = false;
-            using (ManualResetEventSlim done = new ManualResetEventSlim())
-            {
-                call((sender, r) => { result = r; done.Set(); }, (sender, e) => { error = e; failed = true; done.Set(); });
-                Assert.True(done.Wait(Timeout), "no handler ran within " + Timeout);
-            }
-            return (result, error, failed);
-        }
-
-        /// <summary>
-        /// Signs up, verifies and signs in <paramref name="username"/> against the stand-in at
-        /// <paramref name="baseUrl"/> (default: its http address): a context holding the token.
-        /// </summary>
-        public static ServiceContext SignedIn(BackEnd backEnd, string username, string baseUrl = null)
-        {
-            ServiceContext context = ServiceFactory.CreateServiceContext(new Uri(baseUrl ?? backEnd.BaseUrl));
-            AuthorizationService auth = ServiceFactory.CreateService<AuthorizationService>();
-            Result<DefaultResult>((ok, fail) => auth.SignUp(context, SignUpParameters.NewSignUpParameters()
-                .WithUsername(username).WithEmail(username + "@example.com").WithPassword(Password).WithFullname("Test User").Build(), ok, fail));
-            Result<DefaultResult>((ok, fail) => auth.VerifySignedUp(context, VerifySignedUpParameters.NewVerifySignedUpParameters()
-                .WithUsernameOrEmail(username).WithOtp(backEnd.LastOneTimeCode(username)).Build(), ok, fail));
-            Result<SignInResult>((ok, fail) => auth.SignIn(context, SignInParameters.NewSignInParameters()
-                .WithUsernameOrEmail(username).WithPassword(Password).Build(), ok, fail));
-            return context;
-        }
 
         public static DiscoverServiceResult Discover(ServiceContext context, string instanceName)
         {

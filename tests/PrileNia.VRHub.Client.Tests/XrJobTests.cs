@@ -102,11 +102,11 @@ namespace PrileNia.VRHub.Client.Tests
                 NetworkConfigurationManager.SkipCertificateValidation = true;
                 NetworkConfigurationManager.Client = NetworkClient.NewNetworkClient().WithDefaultScheme(NetworkClientScheme.WSS).Build();
                 NetworkConfigurationManager.BypassOnGateway = false;
-                ServiceContext anna = Calls.SignedIn(backEnd, "anna", backEnd.HttpsBaseUrl);
+                ServiceContext anna = Calls.SignedIn(backEnd, "anna", baseUrl: backEnd.HttpsBaseUrl);
 
                 Assert.StartsWith("wss://127.0.0.1:" + backEnd.HttpsPort + "/v1/xr/service/world/connect?servicename=world&instancename=lobby",
                     Calls.Create(anna, "lobby").Configuration.ConnectionUrl);
-                Exchange(backEnd, anna, Calls.SignedIn(backEnd, "ben", backEnd.HttpsBaseUrl), Calls.SignedIn(backEnd, "carl", backEnd.HttpsBaseUrl), null);
+                Exchange(backEnd, anna, Calls.SignedIn(backEnd, "ben", baseUrl: backEnd.HttpsBaseUrl), Calls.SignedIn(backEnd, "carl", baseUrl: backEnd.HttpsBaseUrl), null);
             }
         }
 
