@@ -1,11 +1,17 @@
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using Jalmemex.AdvancedPackageManager;
 using Jalmemex.AdvancedPackageManager.Client.Model;
 using Jalmemex.AdvancedPackageManager.Client.Model.AdvancedPackageManager;
 using Jalmemex.AdvancedPackageManager.PropertyManagement;
+using Jalmemex.AdvancedPackageManager.RepositoryManagement;
+using Jalmemex.AdvancedPackageManager.RepositoryManagement.Impl;
+using Jalmemex.AdvancedPackageManager.Utilities.Collections;
+using Newtonsoft.Json;
 using Xunit;
+using Package = Jalmemex.AdvancedPackageManager.Model.Package;
 using Version = Jalmemex.AdvancedPackageManager.Model.Version;
 
 namespace Jalmemex.Tests
@@ -80,6 +86,9 @@ namespace Jalmemex.Tests
                 System.Environment.SetEnvironmentVariable("JALMEMEX_SERVER", server.BaseUrl);
                 packages.Add("demo", "1.0.0", Extract, Delete, new Dictionary<string, string> { { "files/run.sh", System.Convert.ToBase64String(System.Security.Cryptography.RandomNumberGenerator.GetBytes(300000)) } });
                 List<double> progress = new List<double>();
+                string download = Path.Combine(packages.Home, "download", "demo_1.0.0_windows-amd64.zip");
+                Directory.CreateDirectory(Path.GetDirectoryName(download));
+                File.WriteAllBytes(download, new byte[1000000]);
 
                 var (result, error) = TestPackages.Await<InstallPackageResult>((r, e) => AdvancedPackageManagerAdapter.InstallPackage(
                     InstallPackageParameters.NewInstallPackageParameters().WithName("demo").WithVersion(Version.LATEST)
@@ -91,7 +100,33 @@ namespace Jalmemex.Tests
                 Assert.True(progress.Count > 1);
                 Assert.Equal(1.0, progress.Last());
                 Assert.True(File.Exists(packages.Installed("demo/1.0.0/files/run.sh")));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(packages.Repository, "demo_1.0.0_windows-amd64.zip")), File.ReadAllBytes(download));
             }
+        }
+
+        [Fact]
+        public void TheLocalRepositoryKeepsPackagesInsideItsFolder()
+        {
+            using (TestPackages packages = new TestPackages())
+            {
+                string download = Path.Combine(packages.Home, "download");
+                Directory.CreateDirectory(Path.Combine(download, "sub"));
+                File.WriteAllText(Path.Combine(download, "outside_1.0.0_windows-amd64.zip"), "zip");
+                FileRepository repository = new FileRepository(RepositoryConfiguration.NewRepositoryConfiguration()
+                    .WithLocation("file://" + Path.Combine(packages.Home, "repository")).Build());
+                Package package = JsonConvert.DeserializeObject<Package>("{Name:'../outside',Version:'1.0.0',Platform:'windows-amd64'}");
+
+                Assert.Throws<RepositoryException>(() => repository.PutPackage(package, Path.Combine(download, "sub")));
+                Assert.False(File.Exists(Path.Combine(packages.Home, "outside_1.0.0_windows-amd64.zip")));
+            }
+        }
+
+        [Fact]
+        public void NamedValuesConvertWithoutTheUnnamedOnes()
+        {
+            NameValueCollection query = new NameValueCollection { { null, "flag" }, { "a", "1" }, { "a", "2" } };
+
+            Assert.Equal(new Dictionary<string, string> { { "a", "1,2" } }, query.ToDictionary());
         }
 
         [Fact]

@@ -204,10 +204,10 @@ namespace Jalmemex.AdvancedPackageManager.Model
             StringUtil.Append(sb, "Name", Name).Append(",");
             StringUtil.Append(sb, "Version", this.Version.ToString()).Append(",");
             StringUtil.Append(sb, "Platform", this.Platform.ToString()).Append(",");
-            // TargetPlatform is printed only when set, and its leading comma comes from the
+            // TargetPlatform is printed only when set, and its trailing comma comes from the
             // callback.
             StringUtil.Append(sb, HasTargetPlatform,
-                innerSb => StringUtil.Append(innerSb.Append(","), "TargetPlatform", TargetPlatform));
+                innerSb => StringUtil.Append(innerSb, "TargetPlatform", TargetPlatform).Append(","));
             StringUtil.Append(sb, "Description", Description).Append(",");
             StringUtil.Append(sb, "Author", Author).Append(",");
             StringUtil.Append(sb, "License", License);

@@ -35,11 +35,11 @@ namespace Jalmemex.AdvancedPackageManager.PackageManagement
         
         private Type FindByInterface(Type interfaceType)
         {
-            // The first type assignable to the interface is returned, in the order GetTypes gives
-            // them. An abstract type or an interface here would make CreateInstance fail.
+            // The first concrete type assignable to the interface with a public parameterless
+            // constructor is returned, in the order GetTypes gives them.
             foreach (Type type in assembly.GetTypes())
             {
-                if (interfaceType.IsAssignableFrom(type))
+                if (interfaceType.IsAssignableFrom(type) && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null)
                 {
                     return type;
                 }

@@ -63,6 +63,7 @@ namespace Jalmemex.AdvancedPackageManager.RepositoryManagement.Impl
             console.WriteDebugLine("Put package '{0}.zip' to repository location '{1}'", package.FullName, Configuration.Location);
             Uri packageLocation = new Uri(string.Format("{0}/{1}.zip", Configuration.Location, package.FullName));
             string sourcePackageLocalFile = string.Format("{0}/{1}.zip", sourceLocalDirectory, package.FullName);
+            CheckInsideDirectory(new Uri(Configuration.Location).LocalPath, packageLocation.LocalPath);
             // The zip is copied first and the catalog updated afterwards, so if the copy fails the
             // catalog never lists the package.
             File.Copy(sourcePackageLocalFile, packageLocation.LocalPath, true);

@@ -37,7 +37,7 @@ namespace Jalmemex.AdvancedPackageManager.RepositoryManagement.Impl
             request.Method = "GET";
             // GetResponse throws WebException for error statuses, so the status check only catches
             // other non-OK success codes.
-            HttpWebResponse response = (request.GetResponse() as HttpWebResponse);
+            using HttpWebResponse response = (request.GetResponse() as HttpWebResponse);
             if (!(response.StatusCode == HttpStatusCode.OK))
             {
                 throw new RepositoryException("Unable to get package '" + packageLocation + "' from repository");
@@ -45,9 +45,8 @@ namespace Jalmemex.AdvancedPackageManager.RepositoryManagement.Impl
             // ContentLength is -1 when the server sends no length. That value is also what the
             // progress wrapper receives as the total.
             console.WriteDebugLine("Package size: {0}", response.ContentLength);
-            // OpenWrite does not truncate the file, so a shorter download over an older, longer
-            // file leaves its old bytes at the end.
-            using (Stream zippedFile = File.OpenWrite(targetPackageLocalFile))
+            // Create truncates an older download of the same name.
+            using (Stream zippedFile = File.Create(targetPackageLocalFile))
             {
                 ProgressConsoleLogger progressConsoleLogger = new ProgressConsoleLogger();
                 // Each progress event goes both to the console logger and to the caller's handler,
@@ -71,7 +70,7 @@ namespace Jalmemex.AdvancedPackageManager.RepositoryManagement.Impl
             Uri repositoryLocation = new Uri(string.Format("{0}/{1}", Configuration.Location, PACKAGES_FILE));
             var request = WebRequest.Create(repositoryLocation);
             request.Method = "GET";
-            HttpWebResponse response = (request.GetResponse() as HttpWebResponse);
+            using HttpWebResponse response = (request.GetResponse() as HttpWebResponse);
             if (!(response.StatusCode == HttpStatusCode.OK))
             {
                 throw new RepositoryException("Unable to get packages catalog '" + repositoryLocation + "' from repository");

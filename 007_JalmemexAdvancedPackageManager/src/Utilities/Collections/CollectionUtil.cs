@@ -18,9 +18,13 @@ namespace Jalmemex.AdvancedPackageManager.Utilities.Collections
         {
             IDictionary<string, string> dictionary = new Dictionary<string, string>();
             // For a key stored under several values, the indexer gives them joined with commas.
+            // Values stored without a name (a null key) can't be held and are left out.
             foreach (string key in collection.AllKeys)
             {
-                dictionary.Add(key, collection[key]);
+                if (key != null)
+                {
+                    dictionary.Add(key, collection[key]);
+                }
             }
             return dictionary;
         }
