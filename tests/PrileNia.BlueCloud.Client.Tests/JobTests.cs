@@ -296,6 +296,8 @@ namespace PrileNia.BlueCloud.Client.Tests
                 Assert.Equal("Welcome", (string)sent["message"]["subject"]);
                 JToken attachment = sent["message"]["contents"].Single(c => (string)c["fileName"] == "hi.txt");
                 Assert.Equal("hi", System.Text.Encoding.ASCII.GetString(Convert.FromBase64String((string)attachment["data"])));
+                Assert.Contains("Message=]", SendMessageParameters.NewSendMessageParameters().WithMailAccountName("noreply")
+                    .WithTemplate(Template.NewTemplate().WithName("welcome")).Build().ToString());
             }
         }
     }

@@ -34,6 +34,21 @@ namespace PrileNia.BlueCloud.Client.Tests
         }
 
         [Fact]
+        public void ARequestWithoutAnAnswerReachesTheErrorHandler()
+        {
+            System.Net.Sockets.TcpListener closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            closed.Start();
+            int port = ((System.Net.IPEndPoint)closed.LocalEndpoint).Port;
+            closed.Stop();
+            ServiceContext context = ServiceFactory.CreateServiceContext(new System.Uri("http://127.0.0.1:" + port + "/"));
+
+            Assert.Equal("/v1/user/current", Calls.Error<GetCurrentUserResult>((ok, fail) =>
+                ServiceFactory.CreateService<UserService>().GetCurrentUser(context, ok, fail)).Path);
+            Assert.Equal("ERROR_REQUEST", Calls.Error<GetConfigResult>((ok, fail) => ServiceFactory.CreateService<ConfigService>().GetConfig(context,
+                GetConfigParameters.NewGetConfigParameters().WithName("hub").Build(), ok, fail)).Error);
+        }
+
+        [Fact]
         public void NonAsciiTextSurvivesARoundTrip()
         {
             using (BackEnd backEnd = BackEnd.Start(0))

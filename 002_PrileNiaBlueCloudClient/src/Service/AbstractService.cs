@@ -94,9 +94,11 @@ namespace PrileNia.BlueCloud.Client.Service
         protected void HandleWebResponse<T> (IWebRequest webRequest, IAsyncResult asyncResult, 
                 ResultHandler<T> resultHandler, ErrorHandler errorHandler)
         {
-            // The response is wrapped even for HTTP errors. An exception that is not a
-            // WebException comes out of this callback, and neither handler is called.
-            var webResponse = webRequest.EndGetResponse(asyncResult);
+            // The response is wrapped even for HTTP errors; a request without a response goes to
+            // the error handler.
+            var webResponse = EndGetResponse(webRequest, asyncResult, errorHandler);
+            if (webResponse == null)
+                return;
 
             // Logging reads the body into the cache before GetJsonBody reads it, so it does not
             // consume the stream twice.
@@ -161,6 +163,25 @@ namespace PrileNia.BlueCloud.Client.Service
             }));
         }
 
+        /// <summary>End a web request; one that got no response, such as a refused connection or
+        /// a time-out, is reported to the error handler and gives null</summary>
+        /// <param name="webRequest">Interface to send/receive web requests</param>
+        /// <param name="asyncResult">Represent the status of an asynchronous operation</param>
+        /// <param name="errorHandler">Callback for failed requests</param>
+        protected IWebResponse EndGetResponse (IWebRequest webRequest, IAsyncResult asyncResult, ErrorHandler errorHandler)
+        {
+            try
+            {
+                return webRequest.EndGetResponse(asyncResult);
+            }
+            catch (WebException exception)
+            {
+                errorHandler(this, ErrorResult.NewErrorResult().WithError("ERROR_REQUEST").WithMessage(exception.Message)
+                    .WithPath(webRequest.RequestUri.AbsolutePath).Build());
+                return null;
+            }
+        }
+
         /// <summary>Handle completed or failed web requests raw</summary>
         /// <param name="webRequest">Interface to send/receive web requests</param>
         /// <param name="asyncResult">Represent the status of an asynchronous operation</param>
@@ -169,7 +190,9 @@ namespace PrileNia.BlueCloud.Client.Service
         protected void HandleWebResponseRaw (IWebRequest webRequest, IAsyncResult asyncResult, 
                 ResultHandler<BodyResult> resultHandler, ErrorHandler errorHandler)
         {
-            var webResponse = webRequest.EndGetResponse(asyncResult);
+            var webResponse = EndGetResponse(webRequest, asyncResult, errorHandler);
+            if (webResponse == null)
+                return;
 
             // With debug on, ToString caches the text body, and GetBodyAsBytes below then reads
             // the stream again.

@@ -41,17 +41,16 @@ namespace PrileNia.BlueCloud.Client.Web
             {
                 return new WebResponseWrapper(webRequest.EndGetResponse(asyncResult));
             }
-            catch(WebException ex)
+            // ex.Response is null when no reply was received, for example on abort or a
+            // connection failure. The exception is then passed on.
+            catch(WebException ex) when (ex.Response != null)
             {
-                // ex.Response is null when no reply was received, for example on abort or a
-                // connection failure. The wrapper is then built around null.
                 return new WebResponseWrapper(ex.Response);
             }
         }
 
         /// <summary>
-        /// Abort makes a pending EndGetResponse throw, and that path ends up in the WebException
-        /// branch above.
+        /// Abort makes a pending EndGetResponse throw a WebException without a response.
         /// </summary>
         public void Cancel()
         {

@@ -41,12 +41,14 @@ namespace PrileNia.BlueCloud.Client.Web
             // only once. Debug logging through ToString and the later JSON parse share it.
             if(body == null)
             {
-                var responseStream = this.httpWebResponse.GetResponseStream();
-                
-                NetworkConfigurationManager.BandwidthControl.OnThrottling(responseStream, (innerStream) =>
+                // Closing the stream once read releases the connection.
+                using (var responseStream = this.httpWebResponse.GetResponseStream())
                 {
-                    body = new StreamReader(innerStream).ReadToEnd();
-                });
+                    NetworkConfigurationManager.BandwidthControl.OnThrottling(responseStream, (innerStream) =>
+                    {
+                        body = new StreamReader(innerStream).ReadToEnd();
+                    });
+                }
             }
 
             return body;
@@ -60,12 +62,13 @@ namespace PrileNia.BlueCloud.Client.Web
         {
             var ms = new MemoryStream();
 
-            var responseStream = this.httpWebResponse.GetResponseStream();
-            
-            NetworkConfigurationManager.BandwidthControl.OnThrottling(responseStream, (innerStream) =>
+            using (var responseStream = this.httpWebResponse.GetResponseStream())
             {
-                innerStream.CopyTo(ms);
-            });
+                NetworkConfigurationManager.BandwidthControl.OnThrottling(responseStream, (innerStream) =>
+                {
+                    innerStream.CopyTo(ms);
+                });
+            }
 
             return ms.ToArray();
         }

@@ -55,9 +55,7 @@ namespace PrileNia.BlueCloud.Client.Model.Config
             var sb = new StringBuilder();
             sb.Append(GetType().FullName);
             sb.Append("[");
-            // No comma is added between Name and Data, so the two entries run together in the
-            // output.
-            StringUtil.Append(sb, "Name", Name);
+            StringUtil.Append(sb, "Name", Name).Append(",");
             StringUtil.Append(sb, "Data", Data);
             sb.Append("]");
             return sb.ToString();

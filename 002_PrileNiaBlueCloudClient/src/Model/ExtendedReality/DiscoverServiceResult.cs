@@ -165,9 +165,9 @@ namespace PrileNia.BlueCloud.Client.Model.ExtendedReality
 			StringUtil.Append(sb, "Location", Location).Append(",");
 
 			sb.Append("Endpoints=[");
-			// Throws if Endpoints is null. InstanceName and InstanceType are left out of this
+			// Endpoints not given read as none. InstanceName and InstanceType are left out of this
 			// dump.
-			for (int i = 0; i < Endpoints.Count; i++)
+			for (int i = 0; i < Endpoints?.Count; i++)
 			{
 				sb.Append(Endpoints[i].ToString());
 

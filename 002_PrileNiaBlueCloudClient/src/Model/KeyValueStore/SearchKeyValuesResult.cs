@@ -34,8 +34,8 @@ namespace PrileNia.BlueCloud.Client.Model.KeyValueStore
             builder.Append(this.GetType().FullName);
             builder.Append("[");
             builder.Append("Paths=[");
-            // Throws if either list is null, for example when the response left it out.
-            for (int i = 0; i < this.Paths.Count; i++)
+            // A list the response left out reads as empty.
+            for (int i = 0; i < this.Paths?.Count; i++)
             {
                 builder.Append(this.Paths[i].ToString());
                 if (i != this.Paths.Count - 1)
@@ -45,7 +45,7 @@ namespace PrileNia.BlueCloud.Client.Model.KeyValueStore
             }
             builder.Append("]").Append(",");
             builder.Append("KeyValues=[");
-            for (int i = 0; i < this.KeyValues.Count; i++)
+            for (int i = 0; i < this.KeyValues?.Count; i++)
             {
                 builder.Append(this.KeyValues[i].ToString());
                 if (i != this.KeyValues.Count - 1)

@@ -47,9 +47,9 @@ namespace PrileNia.BlueCloud.Client.Model.Mail {
       this.bcc = builder.bcc;
       this.subject = builder.subject;
       this.text = builder.text;
-      // The message shares the builder's list, so contents added through the builder after Build
-      // also show up in this message.
-      this.contents = builder.contents;
+      // The message copies the builder's list, so contents added through the builder after Build
+      // don't show up in this message. A later WithHtml still rewrites the HTML content they share.
+      this.contents = new List<Content>(builder.contents);
     }
 
     

@@ -106,9 +106,8 @@ namespace PrileNia.BlueCloud.Client.Model.Mail {
       builder.Append(GetType().FullName);
       builder.Append("[");
       StringUtil.Append(builder, "MailAccountName", MailAccountName).Append(",");
-      // Message.ToString is called directly, so a parameters object built without WithMessage
-      // fails here. Template is left out.
-      StringUtil.Append(builder, "Message", Message.ToString());
+      // A parameters object built without WithMessage shows an empty Message. Template is left out.
+      StringUtil.Append(builder, "Message", Message);
       builder.Append("]");
       return builder.ToString();
     }

@@ -71,8 +71,8 @@ namespace PrileNia.BlueCloud.Client.Model.User
             // Enabled defaults to false when never set.
             StringUtil.Append(sb, "Enabled", Enabled).Append(",");
             sb.Append("Roles=[");
-            // Reads Roles.Count with no null check, so ToString throws when Roles was never set.
-            for (int i = 0; i < Roles.Count; i++)
+            // Roles never set read as none.
+            for (int i = 0; i < Roles?.Count; i++)
             {
                 sb.Append(Roles[i]);
                 if (i != Roles.Count - 1) sb.Append(",");

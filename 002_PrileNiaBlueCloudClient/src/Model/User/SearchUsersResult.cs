@@ -26,9 +26,8 @@ namespace PrileNia.BlueCloud.Client.Model.User
             sb.Append(GetType().FullName);
             sb.Append("[");
             sb.Append("Content=[");
-            // Reads Content.Count with no null check, so ToString throws when Content is null, and
-            // it also throws on a null entry inside the list.
-            for (int i = 0; i < Content.Count; i++)
+            // A null Content reads as empty; a null entry inside the list still throws.
+            for (int i = 0; i < Content?.Count; i++)
             {
                 // Each entry writes its own full TypeName[...] text, so the output nests brackets.
                 sb.Append(Content[i].ToString());
@@ -98,8 +97,8 @@ namespace PrileNia.BlueCloud.Client.Model.User
                 StringUtil.Append(sb, "Fullname", Fullname).Append(",");
                 StringUtil.Append(sb, "Enabled", Enabled).Append(",");
                 sb.Append("Roles=[");
-                // Same null hazard as the outer list: a null Roles makes ToString throw.
-                for(int i = 0; i < Roles.Count; i++)
+                // Roles never set read as none, as in the outer list.
+                for(int i = 0; i < Roles?.Count; i++)
                 {
                     sb.Append(Roles[i]);
                     if (i != Roles.Count - 1) sb.Append(",");

@@ -59,9 +59,10 @@ namespace PrileNia.BlueCloud.Client.Service.Config.V1
             // Runs asynchronously. Both handlers run on the callback thread, not the caller's.
             configRequest.BeginGetResponse(delegate (System.IAsyncResult asyncResult)
             {
-                // Any exception thrown by EndGetResponse stays inside this callback and never
-                // reaches errorHandler.
-                IWebResponse webResponse = configRequest.EndGetResponse(asyncResult);
+                // A request without a response goes to errorHandler.
+                IWebResponse webResponse = EndGetResponse(configRequest, asyncResult, errorHandler);
+                if (webResponse == null)
+                    return;
                 logger.Debug("<<< Receive web response: " + webResponse.ToString());
 
                 // Both 200 and 201 count as success; any other status is parsed as a JSON
