@@ -9,13 +9,13 @@ namespace PrileNia.VRHub.Audio
 
         public void SetParameter(String name, Object value)
         {
-            parameters.Add(name, value);
+            parameters[name] = value;
         }
 
         public T GetParameter<T>(String name, T defaultValue = default(T))
         {
-            T parameterValue = (T) parameters[name];
-            return parameterValue == null ? defaultValue : parameterValue;
+            Object parameterValue;
+            return parameters.TryGetValue(name, out parameterValue) && parameterValue != null ? (T) parameterValue : defaultValue;
         }
     }
 }

@@ -55,6 +55,19 @@ namespace PrileNia.VRHub.Audio.Tests
         }
 
         [Fact]
+        public void OpusStereoAtAHighBitrateKeepsItsFramesAndLengthBytes()
+        {
+            AudioInfo info = new AudioInfo(AudioType.VOICE, new AudioCompressionInfo("Opus", 256000), 48000, 2, 960);
+            float[] tone = Tone(48000, 960 * 2);
+            byte[] bytes = new byte[960 * 2 * 4];
+            int length = new OpusAudioEncoder(info).Encode(new AudioBuffer(tone), bytes, bytes.Length);
+            // One record of one 20 ms stereo frame, its packet within its length byte.
+            Assert.Equal(length, bytes[0] + 1);
+            AudioBuffer buffer = new AudioBuffer(info.SampleSize, info.Channels);
+            Assert.Equal(960 * 2, new OpusAudioDecoder(info).Decode(buffer, bytes, length));
+        }
+
+        [Fact]
         public void DummyRoundTripIsExact()
         {
             float[] tone = Tone(48000, 960);
@@ -63,6 +76,17 @@ namespace PrileNia.VRHub.Audio.Tests
             AudioBuffer buffer = new AudioBuffer(960, 1);
             Assert.Equal(bytes.Length, new DummyAudioDecoder().Decode(buffer, bytes, bytes.Length));
             Assert.Equal(tone, buffer.SampleBuffer);
+            Assert.Equal(8, new DummyAudioEncoder().Encode(new AudioBuffer(tone), new byte[10], 10));
+        }
+
+        [Fact]
+        public void ParametersGiveTheirDefaultWhenUnsetAndTakeANewValue()
+        {
+            AudioParameters parameters = new AudioParameters();
+            Assert.Equal(100, parameters.GetParameter("playDelayMs", 100));
+            parameters.SetParameter("mute", false);
+            parameters.SetParameter("mute", true);
+            Assert.True(parameters.GetParameter("mute", false));
         }
 
         [Fact]

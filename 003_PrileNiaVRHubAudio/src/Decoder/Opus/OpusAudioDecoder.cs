@@ -15,7 +15,8 @@ namespace PrileNia.VRHub.Audio.Decoder.Opus
         {
             this.audioInfo = audioInfo;
 
-            frameSize = audioInfo.Frequency * FRAME_SIZE_IN_MS * audioInfo.Channels / 1000;
+            // Samples per channel, as the codec counts a frame.
+            frameSize = audioInfo.Frequency * FRAME_SIZE_IN_MS / 1000;
             
             if (audioInfo.SampleSize % frameSize != 0)
             {
@@ -38,7 +39,7 @@ namespace PrileNia.VRHub.Audio.Decoder.Opus
                 {
                     break;
                 }
-                sampleIndex += decoder.Decode(audioData.AsSpan(audioDataIndex, length), audioBuffer.SampleBuffer.AsSpan(sampleIndex), frameSize, false);
+                sampleIndex += decoder.Decode(audioData.AsSpan(audioDataIndex, length), audioBuffer.SampleBuffer.AsSpan(sampleIndex), frameSize, false) * audioInfo.Channels;
                 audioDataIndex += length;
             }
 

@@ -16,7 +16,8 @@ namespace PrileNia.VRHub.Audio.Encoder.Opus
         {
             this.audioInfo = audioInfo;
 
-            frameSize = audioInfo.Frequency * FRAME_SIZE_IN_MS * audioInfo.Channels / 1000;
+            // Samples per channel, as the codec counts a frame.
+            frameSize = audioInfo.Frequency * FRAME_SIZE_IN_MS / 1000;
             
             if (audioInfo.SampleSize % frameSize != 0)
             {
@@ -34,10 +35,11 @@ namespace PrileNia.VRHub.Audio.Encoder.Opus
 
             while (sampleIndex < audioBuffer.SampleBufferLength)
             {
-                int length = encoder.Encode(audioBuffer.SampleBuffer.AsSpan(sampleIndex), frameSize, audioData.AsSpan(audioDataIndex + 1), audioDataLength - audioDataIndex - 1);
+                // A packet's length has to fit its one length byte.
+                int length = encoder.Encode(audioBuffer.SampleBuffer.AsSpan(sampleIndex), frameSize, audioData.AsSpan(audioDataIndex + 1), Math.Min(byte.MaxValue, audioDataLength - audioDataIndex - 1));
                 audioData[audioDataIndex] = Convert.ToByte(length);
                 audioDataIndex += length + 1;
-                sampleIndex += frameSize;
+                sampleIndex += frameSize * audioInfo.Channels;
             }
 
             return audioDataIndex;
