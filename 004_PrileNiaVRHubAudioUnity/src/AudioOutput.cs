@@ -129,6 +129,10 @@ namespace PrileNia.VRHub.Audio.Unity
             logger.Debug("Open audio stream");
             this.audioOutputSource = CreateAudioOutputSource(audioSourceParameters);
             this.audioDecoder = CreateAudioDecoder();
+            // The worker keeps the info and decoder of its stream, whatever the reader announces
+            // meanwhile.
+            AudioInfo streamAudioInfo = audioInfo;
+            IAudioDecoder streamAudioDecoder = audioDecoder;
             this.audioWorker = new AudioWorker();
             this.audioWorker.Start();
             // Runs until Read returns -1, then clears the queue. Each decoded buffer is freshly
@@ -137,14 +141,14 @@ namespace PrileNia.VRHub.Audio.Unity
             this.audioWorker.InvokeAsync(() =>
             {
                 logger.Debug("Audio worker operation begin");
-                AudioBuffer audioBuffer = new AudioBuffer(audioInfo.SampleSize, audioInfo.Channels);
+                AudioBuffer audioBuffer = new AudioBuffer(streamAudioInfo.SampleSize, streamAudioInfo.Channels);
                 byte[] byteBuffer = new byte[audioBuffer.SampleBufferLength * sizeof(float)];
                 int bytesRead;
                 while ((bytesRead = audioOutputReader.Read(byteBuffer)) != -1)
                 {
-                    audioDecoder.Decode(audioBuffer, byteBuffer, bytesRead);
+                    streamAudioDecoder.Decode(audioBuffer, byteBuffer, bytesRead);
                     audioBufferQueue.Enqueue(audioBuffer);
-                    audioBuffer = new AudioBuffer(audioInfo.SampleSize, audioInfo.Channels);
+                    audioBuffer = new AudioBuffer(streamAudioInfo.SampleSize, streamAudioInfo.Channels);
                 }
                 audioBufferQueue.Clear();
                 logger.Debug("Audio worker operation end");

@@ -162,6 +162,19 @@ namespace PrileNia.VRHub.Audio.Tests
         }
 
         [Fact]
+        public void PlayerWritesStereoBuffersOneAfterTheOther()
+        {
+            AudioSource audioSource = new AudioSource();
+            AudioPlayerOutputSource player = new AudioPlayerOutputSource(audioSource, false, 20, 100, new AudioInfo(AudioType.VOICE, null, 48000, 2, 960));
+            player.Write(new AudioBuffer(Enumerable.Repeat(0.1f, 960 * 2).ToArray()));
+            player.Write(new AudioBuffer(Enumerable.Repeat(0.2f, 960 * 2).ToArray()));
+
+            float[] written = new float[960 * 2 * 2];
+            audioSource.clip.GetData(written, 0);
+            Assert.Equal(Enumerable.Repeat(0.1f, 960 * 2).Concat(Enumerable.Repeat(0.2f, 960 * 2)), written);
+        }
+
+        [Fact]
         public void ProfilesAndTheMicrophonesShareOfThem()
         {
             Assert.Equal(new[] { (48000, 960), (24000, 480), (12000, 240) },

@@ -97,7 +97,8 @@ namespace PrileNia.VRHub.Audio.Unity.Source.Output
                 if (audioBuffer != null)
                 {
                     audioSource.clip.SetData(audioBuffer.SampleBuffer, streamSamplePos % bufferSamples);
-                    streamSamplePos += audioInfo.SampleSize / audioInfo.Channels;
+                    // The clip counts samples per channel, as SampleSize does.
+                    streamSamplePos += audioInfo.SampleSize;
                 }
                 Process();
             }
