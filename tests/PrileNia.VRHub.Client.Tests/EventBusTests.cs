@@ -139,6 +139,20 @@ namespace PrileNia.VRHub.Client.Tests
         }
 
         [Fact]
+        public void AReplayDisposedBeforeItsEndLetsLiveEventsThrough()
+        {
+            Subscription subscription = bus.Subscribe(null, evt => evt.Activity == "item");
+            using (bus.GetHistoricEvents(
+                Event.NewEvent().withActivity("history::get").withCorrelationId("c1").Build(),
+                evt => evt.Activity == "history::done"))
+            {
+            }
+            source.Receive(Item(Guid.NewGuid(), null));
+
+            Assert.Single(Drain(subscription));
+        }
+
+        [Fact]
         public void DisposeWithoutSenderStopsTheSenderThread()
         {
             EventBus unconnected = new EventBus();

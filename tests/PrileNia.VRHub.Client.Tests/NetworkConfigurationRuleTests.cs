@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using PrileNia.BlueCloud.Client.Model.ExtendedReality;
 using PrileNia.VRHub.Client.NetworkConfiguration;
@@ -105,6 +106,7 @@ namespace PrileNia.VRHub.Client.Tests
         [Theory]
         [InlineData("CORP\\anna:s3cret", "CORP", "anna", "s3cret")]
         [InlineData("anna:s3:cret", null, "anna", "s3:cret")]
+        [InlineData("anna:s3\\cret", null, "anna", "s3\\cret")]
         [InlineData("anna", null, "anna", null)]
         public void CredentialTextForms(string text, string domain, string userName, string password)
         {
@@ -123,12 +125,22 @@ namespace PrileNia.VRHub.Client.Tests
         [InlineData("64000;unit=BPS;warmupPeriod=5", 64000L, 5L, TimeUnit.Seconds, 3.0)]
         public void BandwidthTextForms(string text, long bitsPerSecond, long? warmupPeriod, TimeUnit unit, double coldFactor)
         {
-            foreach (NetworkBandwidthControl control in new[] { NetworkBandwidthControl.Parse(text), NetworkBandwidthControl.Parse(NetworkBandwidthControl.Parse(text).GetStringValue()) })
+            // The text forms don't depend on the culture: this one writes decimals with a comma.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
             {
-                Assert.Equal(bitsPerSecond, control.BitsPerSecond);
-                Assert.Equal(warmupPeriod, control.WarmupPeriod);
-                Assert.Equal(unit, control.WarmupPeriodUnit);
-                Assert.Equal(coldFactor, control.ColdFactor);
+                foreach (NetworkBandwidthControl control in new[] { NetworkBandwidthControl.Parse(text), NetworkBandwidthControl.Parse(NetworkBandwidthControl.Parse(text).GetStringValue()) })
+                {
+                    Assert.Equal(bitsPerSecond, control.BitsPerSecond);
+                    Assert.Equal(warmupPeriod, control.WarmupPeriod);
+                    Assert.Equal(unit, control.WarmupPeriodUnit);
+                    Assert.Equal(coldFactor, control.ColdFactor);
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
 

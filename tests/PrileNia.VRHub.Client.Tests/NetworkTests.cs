@@ -105,6 +105,19 @@ namespace PrileNia.VRHub.Client.Tests
         }
     }
 
+    /// <summary>Hands out at most one byte a read, as a slow network may.</summary>
+    internal class TrickleStream : MemoryStream
+    {
+        public TrickleStream(byte[] data) : base(data)
+        {
+        }
+
+        public override int Read(byte[] buffer, int offset, int count)
+        {
+            return base.Read(buffer, offset, Math.Min(count, 1));
+        }
+    }
+
     public class NetworkTests
     {
         private static byte[] Bytes(int count)
@@ -194,6 +207,33 @@ namespace PrileNia.VRHub.Client.Tests
         }
 
         [Fact]
+        public void ReadPassesOverPingPongAndEmptyFramesAndEndsWithTheConnection()
+        {
+            // Ping "hi", an empty binary frame, pong, 300 bytes, then the connection ends within a header.
+            byte[] frames = new byte[] { 0x89, 2, (byte)'h', (byte)'i', 0x82, 0, 0x8A, 0, 0x82, 126, 1, 44 }
+                .Concat(Bytes(300)).Concat(new byte[] { 0x82 }).ToArray();
+            WebSocketStream webSocket = new WebSocketStream(new TrickleStream(frames));
+
+            Assert.Equal(Bytes(300), new BinaryReader(webSocket).ReadBytes(300));
+            Assert.Equal(0, webSocket.Read(new byte[1], 0, 1));
+            Assert.Equal(-1, webSocket.ReadByte());
+            Assert.Equal(-1, new PrileNia.VRHub.Client.Network.Streams.BufferedStream(new MemoryStream()).ReadByte());
+        }
+
+        [Fact]
+        public void CloseSendsWhatIsBufferedBeforeTheCloseFrame()
+        {
+            MemoryStream inner = new MemoryStream();
+            WebSocketStream webSocket = new WebSocketStream(inner);
+            new BinaryWriter(webSocket).Write(Bytes(5));
+            webSocket.Close();
+
+            byte[] sent = inner.ToArray();
+            Assert.Equal(Bytes(5), ParseClientFrame(sent.Take(11).ToArray()).payload);
+            Assert.Equal(0x88, sent[11]);
+        }
+
+        [Fact]
         public void FlushSendsAWriteLargerThanTheBuffer()
         {
             SendOnFlushStream inner = new SendOnFlushStream();
@@ -237,9 +277,7 @@ namespace PrileNia.VRHub.Client.Tests
 
             wire.Position = 0;
             AESCryptoStream aes = new AESCryptoStream(wire, new NetworkConnectionParameters(AesPeer.Keys));
-            byte[] read = new byte[11];
-            aes.ReadExactly(read, 0, 11);
-            Assert.Equal("firstsecond", Encoding.UTF8.GetString(read));
+            Assert.Equal("firstsecond", Encoding.UTF8.GetString(new BinaryReader(aes).ReadBytes(11)));
         }
 
         [Fact]

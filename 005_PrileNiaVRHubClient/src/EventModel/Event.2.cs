@@ -406,11 +406,9 @@ namespace PrileNia.VRHub.Client.EventModel
 		/// <returns>True if the budget is exceeded or false otherwise.</returns>
 		public bool IsQOSLatencyBudgetExceeded(long clock)
 		{
-			// The difference is cast to int before comparing, so a gap over about 24.8 days wraps
-			// and can flip the result. A clock earlier than the timestamp gives a negative latency
-			// and never exceeds. Example: clock 1500, timestamp 1000, budget 400 gives 500 > 400,
-			// exceeded.
-			return HasQOSLatencyBudget && HasTimestamp && ((int)(clock - Timestamp) > QOSLatencyBudget);
+			// A clock earlier than the timestamp gives a negative latency and never exceeds.
+			// Example: clock 1500, timestamp 1000, budget 400 gives 500 > 400, exceeded.
+			return HasQOSLatencyBudget && HasTimestamp && (clock - Timestamp > QOSLatencyBudget);
 		}
 
 		/// <summary>

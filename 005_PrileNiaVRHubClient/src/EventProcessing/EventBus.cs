@@ -69,10 +69,13 @@ namespace PrileNia.VRHub.Client.EventProcessing
 
         public void SetSource(IEventSender? sender, IEventSink? sink)
         {
+            // The previous sink, if any, stops delivering to this bus.
+            if (this.sink != null)
+            {
+                this.sink.EventReceived -= new EventHandler(EventReceived);
+            }
             this.sender = sender;
             this.sink = sink;
-            // Each call adds one more handler registration, so calling SetSource twice with the
-            // same sink delivers every event twice.
             if (sink != null)
             {
                 sink.EventReceived += new EventHandler(EventReceived);

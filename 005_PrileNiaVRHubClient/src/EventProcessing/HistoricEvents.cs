@@ -72,6 +72,14 @@ namespace PrileNia.VRHub.Client.EventProcessing
             if (!disposed)
             {
                 eventBus.Unsubscribe(subscription);
+                // Disposed before the done event arrived: the replay ends here.
+                lock (doneLock)
+                {
+                    if (!done)
+                    {
+                        eventBus.SetHistoricCorrelationId(null!);
+                    }
+                }
                 disposed = true;
             }
         }

@@ -2,6 +2,7 @@ using PrileNia.VRHub.Client.Utilities;
 using PrileNia.VRHub.Client.Utilities.RateLimiter;
 using PrileNia.VRHub.Client.Utilities.Stream;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -103,7 +104,7 @@ namespace PrileNia.VRHub.Client.NetworkConfiguration
             return bitsPerSecond + ";unit=BPS" +
                 (warmupPeriod != null ? ";warmupPeriod=" + warmupPeriod.Value : "") +
                 (warmupPeriod != null ? ";warmupPeriodUnit=" + warmupPeriodUnit : "") +
-                (warmupPeriod != null ? ";coldFactor=" + coldFactor : "");
+                (warmupPeriod != null ? ";coldFactor=" + coldFactor.ToString(CultureInfo.InvariantCulture) : "");
         }
 
         public override string ToString()
@@ -158,9 +159,8 @@ namespace PrileNia.VRHub.Client.NetworkConfiguration
 
                 StringUtil.IfNotNullOrEmpty(match.Groups["coldFactor"].Value, value =>
                 {
-                    // double.Parse uses the current culture, so a '.' in the factor may fail on
-                    // cultures with a comma decimal separator.
-                    builder.WithColdFactor(double.Parse(value));
+                    // The factor is written with a '.', whatever the current culture.
+                    builder.WithColdFactor(double.Parse(value, CultureInfo.InvariantCulture));
                 });
 
                 return builder.Build();

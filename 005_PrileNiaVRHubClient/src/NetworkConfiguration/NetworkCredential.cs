@@ -5,7 +5,7 @@ using PrileNia.VRHub.Client.Utilities;
 
 namespace PrileNia.VRHub.Client.NetworkConfiguration {
     public class NetworkCredential {
-        private const string CREDENTIAL_REGEX = "((?<domain>.+)\\\\)?(?<user>[^:]+)(:(?<pass>.+))?";
+        private const string CREDENTIAL_REGEX = "((?<domain>[^:\\\\]+)\\\\)?(?<user>[^:]+)(:(?<pass>.+))?";
 
         private string domain;
         private string userName;

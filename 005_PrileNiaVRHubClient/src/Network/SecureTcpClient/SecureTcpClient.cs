@@ -35,9 +35,18 @@ namespace PrileNia.VRHub.Client.Network.SecureTcpClient
 
             // InterNetwork limits the socket to IPv4 addresses.
             var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            socket.Connect(endPoint);
-
-            var connection = new SecureTcpConnection(socket, this, connectionUrl, connectionParameters);
+            SecureTcpConnection connection;
+            try
+            {
+                socket.Connect(endPoint);
+                connection = new SecureTcpConnection(socket, this, connectionUrl, connectionParameters);
+            }
+            catch
+            {
+                // A failed connect, proxy or TLS handshake leaves no socket open.
+                socket.Close();
+                throw;
+            }
             connection.Start();
             return connection;
         }

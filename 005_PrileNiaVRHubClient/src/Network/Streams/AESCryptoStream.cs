@@ -79,17 +79,17 @@ namespace PrileNia.VRHub.Client.Network.Streams
 
         public override bool CanRead
         {
-            get { throw new NotSupportedException(); }
+            get { return true; }
         }
 
         public override bool CanSeek
         {
-            get { throw new NotSupportedException(); }
+            get { return false; }
         }
 
         public override bool CanWrite
         {
-            get { throw new NotSupportedException(); }
+            get { return true; }
         }
 
         public override long Length

@@ -80,14 +80,14 @@ namespace PrileNia.VRHub.Client.Network.Streams
         public override int ReadByte()
         {
             var buffer = new byte[1];
-            // Read returns 0 at end of stream, so 0 comes back here instead of the usual -1.
+            // Read returns 0 at end of stream, which is -1 here.
             var length = Read(buffer, 0, 1);
             if (length == 1)
             {
                 return buffer[0];
             }
 
-            return length;
+            return -1;
         }
 
         public override int Read(byte[] buffer, int offset, int count)

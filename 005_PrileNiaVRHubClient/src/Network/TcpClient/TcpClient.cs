@@ -38,9 +38,18 @@ namespace PrileNia.VRHub.Client.Network.TcpClient
                 (proxy) => { return new IPEndPoint(ResolveDNS(proxy.Host), proxy.Port); });
 
             Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            socket.Connect(endPoint);
-
-            TcpConnection connection = new TcpConnection(socket, this);
+            TcpConnection connection;
+            try
+            {
+                socket.Connect(endPoint);
+                connection = new TcpConnection(socket, this);
+            }
+            catch
+            {
+                // A failed connect or proxy handshake leaves no socket open.
+                socket.Close();
+                throw;
+            }
             connection.Start();
 
             return connection;

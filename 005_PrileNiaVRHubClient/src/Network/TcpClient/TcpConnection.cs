@@ -214,7 +214,10 @@ namespace PrileNia.VRHub.Client.Network.TcpClient
 
                 string proxyResponse = GetProxyResponse();
                 logger.Debug("Proxy response: " + proxyResponse);
-                if (!proxyResponse.Contains("200"))
+                // The status code is the second word of the status line ("HTTP/1.1 200 ..."); a
+                // failed read gives no response.
+                string[] statusLine = (proxyResponse ?? "").Split(' ');
+                if (statusLine.Length < 2 || statusLine[1] != "200")
                 {
                     throw new TcpClientException("Unable to connect to proxy: " + proxyResponse);
                 }

@@ -130,7 +130,7 @@ namespace PrileNia.VRHub.Client.Network.WebSocketClient
                     string[] keyValue = line.Split(SINGLE_COLON, 2, StringSplitOptions.None);
                     if (keyValue.Length == 2)
                     {
-                        headers.Add(keyValue[0].Trim(), keyValue[1].Trim());
+                        headers[keyValue[0].Trim()] = keyValue[1].Trim();
                     }
                 }
 

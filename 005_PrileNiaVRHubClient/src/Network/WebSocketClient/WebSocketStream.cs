@@ -32,17 +32,17 @@ namespace PrileNia.VRHub.Client.Network.WebSocketClient
 
         public override bool CanRead
         {
-            get { throw new NotSupportedException(); }
+            get { return true; }
         }
 
         public override bool CanSeek
         {
-            get { throw new NotSupportedException(); }
+            get { return false; }
         }
 
         public override bool CanWrite
         {
-            get { throw new NotSupportedException(); }
+            get { return true; }
         }
 
         public override long Length
@@ -93,24 +93,33 @@ namespace PrileNia.VRHub.Client.Network.WebSocketClient
                 return 0;
             }
 
-            if (payloadRead >= payloadLength)
+            // Frames without data for the reader (empty, ping, pong) are passed over.
+            while (payloadRead >= payloadLength)
             {
                 payloadRead = 0;
 
                 byte[] receiveBuffer = new byte[16];
 
                 int position = 0;
-                receiveBuffer[position++] = (byte)stream.ReadByte();
+                int first = stream.ReadByte();
+                int second = stream.ReadByte();
+                // The connection ended while a frame header was awaited.
+                if (first == -1 || second == -1)
+                {
+                    eof = true;
+                    return 0;
+                }
+                receiveBuffer[position++] = (byte)first;
 
                 // mask, payload
-                receiveBuffer[position] = (byte)stream.ReadByte();
+                receiveBuffer[position] = (byte)second;
                 if ((receiveBuffer[position] & 0x7F) <= 125)
                 {
                     payloadLength = (receiveBuffer[position] & 0x7F);
                 }
                 else if ((receiveBuffer[position] & 0x7F) == 126)
                 {
-                    stream.Read(receiveBuffer, position += 1, 2);
+                    StreamUtil.Read(stream, receiveBuffer, position += 1, 2);
                     if (BitConverter.IsLittleEndian)
                     {
                         Array.Reverse(receiveBuffer, position, 2);
@@ -120,7 +129,7 @@ namespace PrileNia.VRHub.Client.Network.WebSocketClient
                 }
                 else if ((receiveBuffer[position] & 0x7F) == 127)
                 {
-                    stream.Read(receiveBuffer, position += 1, 8);
+                    StreamUtil.Read(stream, receiveBuffer, position += 1, 8);
                     if (BitConverter.IsLittleEndian)
                     {
                         Array.Reverse(receiveBuffer, position, 8);
@@ -143,6 +152,13 @@ namespace PrileNia.VRHub.Client.Network.WebSocketClient
 
                     eof = true;
                     return 0;
+                }
+
+                // Ping (opcode 9) and pong (opcode 10): the payload is read and dropped.
+                if ((receiveBuffer[0] & 0x0F) == 9 || (receiveBuffer[0] & 0x0F) == 10)
+                {
+                    StreamUtil.Read(stream, new byte[payloadLength], 0, (int)payloadLength);
+                    payloadLength = 0;
                 }
             }
 
@@ -191,6 +207,9 @@ namespace PrileNia.VRHub.Client.Network.WebSocketClient
         public override void Close()
         {
             logger.Debug("Close web socket stream");
+
+            // Data still buffered goes out before the close frame.
+            Flush();
 
             StreamUtil.Write(stream, new byte[1] { (byte)(128 | 8) }); // Fin and Close
             StreamUtil.Write(stream, new byte[1] { (byte)(128 | 2) }); // Mask and Length
