@@ -78,6 +78,22 @@ namespace Jalmemex.Tests
         }
 
         [Fact]
+        public void ListingNeedsNoOptionsAndAFailingCallReachesTheErrorHandler()
+        {
+            using (TestPackages packages = new TestPackages())
+            {
+                packages.Add("demo", "1.0.0", "[]", "[]");
+                ListPackagesParameters parameters = ListPackagesParameters.NewListPackagesParameters().Build();
+
+                var (result, error) = TestPackages.Await<ListPackagesResult>((r, e) => AdvancedPackageManagerAdapter.ListPackages(parameters, r, e));
+                Assert.Null(error);
+                Assert.Equal("demo", Assert.Single(result.Items).Package.Name);
+                // A null name filter throws in the result callback.
+                Assert.NotNull(TestPackages.Await<ListPackagesResult>((r, e) => AdvancedPackageManagerAdapter.ListPackages(parameters, r, e, null)).error);
+            }
+        }
+
+        [Fact]
         public void InstallsOverHttpWithProgress()
         {
             using (TestPackages packages = new TestPackages())

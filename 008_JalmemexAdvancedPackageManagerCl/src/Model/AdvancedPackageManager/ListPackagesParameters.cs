@@ -31,7 +31,8 @@ namespace Jalmemex.AdvancedPackageManager.Client.Model.AdvancedPackageManager
 
         public class Builder
         {
-            internal Options options;
+            // Default options unless WithOptions is called.
+            internal Options options = Options.NewOptions().Build();
 
             internal Builder()
             { }

@@ -45,7 +45,8 @@ namespace Jalmemex.AdvancedPackageManager.Client.Model.AdvancedPackageManager
         {
             internal string name;
             internal string version;
-            internal Options options;
+            // Default options unless WithOptions is called.
+            internal Options options = Options.NewOptions().Build();
 
             internal Builder()
             { }

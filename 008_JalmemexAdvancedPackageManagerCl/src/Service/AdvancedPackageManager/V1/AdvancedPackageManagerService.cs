@@ -42,7 +42,7 @@ namespace Jalmemex.AdvancedPackageManager.Client.Service.AdvancedPackageManager.
                     // Result handler
                     resultHandler(this, listPackagesResult);
                 }
-            });
+            }, errorHandler);
         }
 
         public IAsyncTask InstallPackage(ServiceContext serviceContext, InstallPackageParameters installPackageParameters, ResultHandler<InstallPackageResult> resultHandler, ErrorHandler errorHandler)
@@ -76,7 +76,7 @@ namespace Jalmemex.AdvancedPackageManager.Client.Service.AdvancedPackageManager.
                     // Result handler
                     resultHandler(this, installPackageResult);
                 }
-            });
+            }, errorHandler);
         }
 
         public IAsyncTask UninstallPackage(ServiceContext serviceContext, UninstallPackageParameters uninstallPackageParameters, ResultHandler<UninstallPackageResult> resultHandler, ErrorHandler errorHandler)
@@ -100,7 +100,7 @@ namespace Jalmemex.AdvancedPackageManager.Client.Service.AdvancedPackageManager.
                     // Result handler
                     resultHandler(this, uninstallPackageResult);
                 }
-            });
+            }, errorHandler);
         }
 
         private static IAdvancedPackageManagerFacade GetFacade(Options options)
