@@ -29,15 +29,24 @@ namespace Jalmemex.AdvancedPackageManager.PackageManagement
 		{
 			zipFile = ZipFile.Read(location.LocalPath);
 
-			foreach (ZipEntry entry in zipFile.Entries)
+			// A failed construction closes the zip again.
+			try
 			{
-				// Add throws on a duplicate entry name, so an archive with two entries of the same
-				// name fails construction.
-				zipEntries.Add(entry.FileName, entry);
-			}
+				foreach (ZipEntry entry in zipFile.Entries)
+				{
+					// Add throws on a duplicate entry name, so an archive with two entries of the same
+					// name fails construction.
+					zipEntries.Add(entry.FileName, entry);
+				}
 
-			// Runs last because it looks the manifest up in the entry map.
-			ReadPackageManifest();
+				// Runs last because it looks the manifest up in the entry map.
+				ReadPackageManifest();
+			}
+			catch
+			{
+				zipFile.Dispose();
+				throw;
+			}
 		}
 
 		/// <summary>

@@ -442,10 +442,10 @@ public class Bootstrapper : MonoBehaviour
                 }
 
                 // Every other installed version of this package is uninstalled one at a time, and
-                // the selected one is kept.
+                // the selected one is kept; after a failed install they all stay.
                 foreach (var package in packages)
                 {
-                    if (package == selectedPackage)
+                    if (package == selectedPackage || !string.IsNullOrEmpty(error))
                         continue;
 
                     if (package.InstallationStatus == AdvancedPackageManager.InstallationStatus.INSTALLED)

@@ -60,8 +60,9 @@ public class PackageStarter : MonoBehaviour
         {
             WindowStyle = ProcessWindowStyle.Normal,
             FileName = _path,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
+            // The launcher reads none of the package's output: it goes where the launcher's does.
+            RedirectStandardOutput = false,
+            RedirectStandardError = false,
             UseShellExecute = false
         };
         process.StartInfo = startInfo;

@@ -208,11 +208,11 @@ namespace PrileNia.BlueCloud.Audio.Filter.VoiceActivityDetection
       var threshold = this.Threshold;
       var minVoiceInactivitySec = this.MinVoiceInactivity;
 
-      // Each value above the threshold restarts the hangover. For example, 0.5 s at 48 kHz mono
-      // restarts it at 24000 values.
+      // Each value whose amplitude is above the threshold restarts the hangover. For example,
+      // 0.5 s at 48 kHz mono restarts it at 24000 values.
       foreach (var sample in audioBuffer.SampleBuffer) 
       {
-        if (sample > threshold) 
+        if (Math.Abs(sample) > threshold) 
         {
           voiceDetected = true;
           voiceInactivityTimer = (int)(valuesPerSec * minVoiceInactivitySec);
