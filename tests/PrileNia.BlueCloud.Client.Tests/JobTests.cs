@@ -44,18 +44,18 @@ namespace PrileNia.BlueCloud.Client.Tests
                 AuthorizationService auth = ServiceFactory.CreateService<AuthorizationService>();
 
                 Calls.Result<DefaultResult>((ok, fail) => auth.SignUp(context, Auth.SignUpParameters.NewSignUpParameters()
-                    .WithUsername("anna").WithEmail("anna@example.com").WithPassword("first-pw").WithFullname("Anna A").Build(), ok, fail));
+                    .WithUsername("anna").WithEmail("anna+vr@example.com").WithPassword("first-pw").WithFullname("Anna A").Build(), ok, fail));
                 string firstCode = backEnd.LastOneTimeCode("anna");
                 Calls.Result<DefaultResult>((ok, fail) => auth.ReverifySignedUp(context, Auth.ReverifySignedUpParameters.NewReverifySignedUpParameters()
-                    .WithUsernameOrEmail("anna@example.com").Build(), ok, fail));
+                    .WithUsernameOrEmail("anna+vr@example.com").Build(), ok, fail));
                 Assert.NotEqual(firstCode, backEnd.LastOneTimeCode("anna"));
                 Calls.Result<DefaultResult>((ok, fail) => auth.VerifySignedUp(context, Auth.VerifySignedUpParameters.NewVerifySignedUpParameters()
-                    .WithUsernameOrEmail("anna").WithOtp(backEnd.LastOneTimeCode("anna")).Build(), ok, fail));
+                    .WithUsernameOrEmail("anna+vr@example.com").WithOtp(backEnd.LastOneTimeCode("anna")).Build(), ok, fail));
 
                 Calls.Result<DefaultResult>((ok, fail) => auth.ResetPassword(context, Auth.ResetPasswordParameters.NewResetPasswordParameters()
-                    .WithUsernameOrEmail("anna").Build(), ok, fail));
+                    .WithUsernameOrEmail("anna+vr@example.com").Build(), ok, fail));
                 Calls.Result<DefaultResult>((ok, fail) => auth.ChangePassword(context, Auth.ChangePasswordParameters.NewChangePasswordParameters()
-                    .WithUsernameOrEmail("anna").WithOtp(backEnd.LastOneTimeCode("anna")).WithNewPassword("second-pw").Build(), ok, fail));
+                    .WithUsernameOrEmail("anna+vr@example.com").WithOtp(backEnd.LastOneTimeCode("anna")).WithNewPassword("second-pw").Build(), ok, fail));
 
                 Auth.SignInResult signedIn = Calls.Result<Auth.SignInResult>((ok, fail) => auth.SignIn(context, Auth.SignInParameters.NewSignInParameters()
                     .WithUsernameOrEmail("anna").WithPassword("second-pw").Build(), ok, fail));

@@ -109,6 +109,7 @@ namespace PrileNia.BlueCloud.Client.Tests
                 Assert.Equal(new[] { "/docs", "/docs/2024" }, all.Paths.Select(p => p.Path));
                 Assert.Equal(new[] { "report.bin", "report-notes" }, all.KeyValues.Select(k => k.Key));
                 Assert.Equal("text/plain", all.KeyValues[1].Info.ContentType);
+                Assert.Equal("test", all.KeyValues[0].Info.Attributes["origin"]);
                 SearchKeyValuesResult here = Calls.Result<SearchKeyValuesResult>((ok, fail) => service.SearchKeyValues(context, SearchKeyValuesParameters.NewSearchKeyValuesParameters()
                     .WithPath("/docs").WithQuery("notes").Build(), ok, fail));
                 Assert.Empty(here.KeyValues);
