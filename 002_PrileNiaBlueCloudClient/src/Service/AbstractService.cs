@@ -194,8 +194,8 @@ namespace PrileNia.BlueCloud.Client.Service
             if (webResponse == null)
                 return;
 
-            // With debug on, ToString caches the text body, and GetBodyAsBytes below then reads
-            // the stream again.
+            // With debug on, ToString reads the text body and closes its stream, so GetBodyAsBytes
+            // below can't read it again.
             if (logger.IsDebugEnabled())
                 logger.Debug("<<< Receive web response: " + webResponse.ToString());
 
