@@ -4,12 +4,11 @@ using PrileNia.BlueCloud.Client.Model.Tenant;
 namespace PrileNia.BlueCloud.Client.Service.Tenant
 {
   /// <summary>
-  /// Tenant availability is checked before RegisterTenant. The parameter name refers to usernames
-  /// but holds tenant parameters.
+  /// Tenant availability is checked before RegisterTenant.
   /// </summary>
   public interface ITenantService
   {
-    void CheckTenantAvailability(ServiceContext serviceContext, CheckTenantAvailabilityParameters checkUsernameAvailabilityParameters,
+    void CheckTenantAvailability(ServiceContext serviceContext, CheckTenantAvailabilityParameters checkTenantAvailabilityParameters,
                                 ResultHandler<CheckTenantAvailabilityResult> resultHandler, ErrorHandler errorHandler);
 
     void RegisterTenant(ServiceContext serviceContext, RegisterTenantParameters registerTenantParameters,
