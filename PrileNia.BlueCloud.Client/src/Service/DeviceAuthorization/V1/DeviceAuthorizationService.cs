@@ -229,19 +229,19 @@ namespace PrileNia.BlueCloud.Client.Service.DeviceAuthorization.V1
         }
 
         /// <summary>
-        /// The method string is the endpoint segment, not an HTTP verb. A null userId leaves out
+        /// The endpoint string is a path segment, not an HTTP verb. A null userId leaves out
         /// the whole userId parameter, for example
         /// "/v1/device/auth/grantAccessToDevice?deviceId=d1".
         /// </summary>
-        private WebRequestBuilder CreateDeviceAccessRequest(ServiceContext serviceContext, string method, string deviceId, string userId)
+        private WebRequestBuilder CreateDeviceAccessRequest(ServiceContext serviceContext, string endpoint, string deviceId, string userId)
         {
             // New web request (1)
             if (userId == null)
             {
-                return WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl("{0}/{1}?deviceId={2}", DEVICE_AUTHORIZATION_SERVICE_PATH, method, System.Uri.EscapeDataString(deviceId ?? string.Empty)));
+                return WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl("{0}/{1}?deviceId={2}", DEVICE_AUTHORIZATION_SERVICE_PATH, endpoint, System.Uri.EscapeDataString(deviceId ?? string.Empty)));
             }
             // deviceId and userId are escaped as query values.
-            return WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl("{0}/{1}?deviceId={2}&userId={3}", DEVICE_AUTHORIZATION_SERVICE_PATH, method, System.Uri.EscapeDataString(deviceId ?? string.Empty), System.Uri.EscapeDataString(userId)));
+            return WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl("{0}/{1}?deviceId={2}&userId={3}", DEVICE_AUTHORIZATION_SERVICE_PATH, endpoint, System.Uri.EscapeDataString(deviceId ?? string.Empty), System.Uri.EscapeDataString(userId)));
         }
 
     }
