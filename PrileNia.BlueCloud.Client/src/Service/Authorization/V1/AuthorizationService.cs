@@ -44,11 +44,11 @@ namespace PrileNia.BlueCloud.Client.Service.Authorization.V1
         {
             logger.Debug("SignIn");
 
-            // New web request (1)
+            // New web request
             WebRequestBuilder webRequestBuilder = WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl("{0}/{1}",
                 AUTHORIZATION_SERVICE_PATH, "signin"));
 
-            // New POST request (2b)
+            // New POST request
             webRequestBuilder.WithMethod("POST");
 
             // Conditional X-TenantId
@@ -62,7 +62,7 @@ namespace PrileNia.BlueCloud.Client.Service.Authorization.V1
             // JSON body
             webRequestBuilder.WithJsonContent(signInParameters);
 
-            // Execute web request using JSON body (2c)
+            // Execute web request using JSON body
             Model.ResultHandler<SignInResult> resultHandlerThisInvocation = delegate (object sender, SignInResult result)
             {
                 // Set attributes given as header
@@ -107,11 +107,11 @@ namespace PrileNia.BlueCloud.Client.Service.Authorization.V1
         {
             logger.Debug("SignUp");
 
-            // New web request (1)
+            // New web request
             WebRequestBuilder webRequestBuilder = WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl("{0}/{1}",
                 AUTHORIZATION_SERVICE_PATH, "signup"));
 
-            // New POST request (2b)
+            // New POST request
             webRequestBuilder.WithMethod("POST");
 
             // Conditional X-TenantId
@@ -125,7 +125,7 @@ namespace PrileNia.BlueCloud.Client.Service.Authorization.V1
             // JSON body
             webRequestBuilder.WithJsonContent(signUpParameters);
 
-            // Execute web request using JSON body (2c)
+            // Execute web request using JSON body
             ExecuteWebRequest(webRequestBuilder, resultHandler, errorHandler);
         }
 
@@ -138,11 +138,11 @@ namespace PrileNia.BlueCloud.Client.Service.Authorization.V1
         {
             logger.Debug("VerifySignedUp");
 
-            // New web request (1)
+            // New web request
             WebRequestBuilder webRequestBuilder = WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl("{0}/{1}?usernameOrEmail={2}&otp={3}",
                 AUTHORIZATION_SERVICE_PATH, "verifySignedUp", System.Uri.EscapeDataString(verifySignedUpParameters.UsernameOrEmail ?? string.Empty), System.Uri.EscapeDataString(verifySignedUpParameters.Otp ?? string.Empty)));
 
-            // New POST request (2b)
+            // New POST request
             webRequestBuilder.WithMethod("POST");
 
             // Conditional X-TenantId
@@ -156,7 +156,7 @@ namespace PrileNia.BlueCloud.Client.Service.Authorization.V1
             // JSON body
             webRequestBuilder.WithJsonContent(verifySignedUpParameters);
 
-            // Execute web request using JSON body (2c)
+            // Execute web request using JSON body
             ExecuteWebRequest(webRequestBuilder, resultHandler, errorHandler);
         }
 
@@ -168,11 +168,11 @@ namespace PrileNia.BlueCloud.Client.Service.Authorization.V1
         {
             logger.Debug("ReverifySignedUp");
 
-            // New web request (1)
+            // New web request
             WebRequestBuilder webRequestBuilder = WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl("{0}/{1}?usernameOrEmail={2}",
                 AUTHORIZATION_SERVICE_PATH, "reverifySignedUp", System.Uri.EscapeDataString(reverifySignedUpParameters.UsernameOrEmail ?? string.Empty)));
 
-            // New POST request (2b)
+            // New POST request
             webRequestBuilder.WithMethod("POST");
 
             // Conditional X-TenantId
@@ -186,7 +186,7 @@ namespace PrileNia.BlueCloud.Client.Service.Authorization.V1
             // JSON body
             webRequestBuilder.WithJsonContent(reverifySignedUpParameters);
 
-            // Execute web request using JSON body (2c)
+            // Execute web request using JSON body
             ExecuteWebRequest(webRequestBuilder, resultHandler, errorHandler);
         }
 
@@ -198,11 +198,11 @@ namespace PrileNia.BlueCloud.Client.Service.Authorization.V1
         {
             logger.Debug("ResetPassword");
 
-            // New web request (1)
+            // New web request
             WebRequestBuilder webRequestBuilder = WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl("{0}/{1}?usernameOrEmail={2}",
                 AUTHORIZATION_SERVICE_PATH, "resetPassword", System.Uri.EscapeDataString(resetPasswordParameters.UsernameOrEmail ?? string.Empty)));
 
-            // New POST request (2b)
+            // New POST request
             webRequestBuilder.WithMethod("POST");
 
             // Conditional X-TenantId
@@ -216,7 +216,7 @@ namespace PrileNia.BlueCloud.Client.Service.Authorization.V1
             // JSON body
             webRequestBuilder.WithJsonContent(resetPasswordParameters);
 
-            // Execute web request using JSON body (2c)
+            // Execute web request using JSON body
             ExecuteWebRequest(webRequestBuilder, resultHandler, errorHandler);
         }
 
@@ -229,11 +229,11 @@ namespace PrileNia.BlueCloud.Client.Service.Authorization.V1
         {
             logger.Debug("ChangePassword");
 
-            // New web request (1)
+            // New web request
             WebRequestBuilder webRequestBuilder = WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl("{0}/{1}?usernameOrEmail={2}&otp={3}",
                 AUTHORIZATION_SERVICE_PATH, "changePassword", System.Uri.EscapeDataString(changePasswordParameters.UsernameOrEmail ?? string.Empty), System.Uri.EscapeDataString(changePasswordParameters.Otp ?? string.Empty)));
 
-            // New POST request (2b)
+            // New POST request
             webRequestBuilder.WithMethod("POST");
 
             // Conditional X-TenantId
@@ -247,7 +247,7 @@ namespace PrileNia.BlueCloud.Client.Service.Authorization.V1
             // JSON body
             webRequestBuilder.WithJsonContent(changePasswordParameters);
 
-            // Execute web request using JSON body (2c)
+            // Execute web request using JSON body
             ExecuteWebRequest(webRequestBuilder, resultHandler, errorHandler);
         }
 

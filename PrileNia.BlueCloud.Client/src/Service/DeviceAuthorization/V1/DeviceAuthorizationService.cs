@@ -45,11 +45,11 @@ namespace PrileNia.BlueCloud.Client.Service.DeviceAuthorization.V1
         {
             logger.Debug("GetPasscode");
 
-            // New web request (1)
+            // New web request
             WebRequestBuilder webRequestBuilder = WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl("{0}/{1}?deviceId={2}",
                 DEVICE_AUTHORIZATION_SERVICE_PATH, "passcode", System.Uri.EscapeDataString(getPasscodeParameters.DeviceId ?? string.Empty)));
 
-            // New GET request (2b)
+            // New GET request
             webRequestBuilder.WithMethod("GET");
 
             // Conditional X-TenantId
@@ -60,7 +60,7 @@ namespace PrileNia.BlueCloud.Client.Service.DeviceAuthorization.V1
             webRequestBuilder.WithConditional(getPasscodeParameters.HasTenantName,
                 wrb => wrb.WithHeader("X-Tenant", getPasscodeParameters.TenantName));
 
-            // Execute web request (2c)
+            // Execute web request
             ExecuteWebRequest(webRequestBuilder, resultHandler, errorHandler);
         }
 
@@ -73,10 +73,10 @@ namespace PrileNia.BlueCloud.Client.Service.DeviceAuthorization.V1
         {
             logger.Debug("GrantAccessToDevice");
 
-            // New web request (1)
+            // New web request
             WebRequestBuilder webRequestBuilder = CreateDeviceAccessRequest(serviceContext, "grantAccessToDevice", grantAccessToDeviceParameters.DeviceId, grantAccessToDeviceParameters.UserId);
 
-            // New POST request (2b)
+            // New POST request
             webRequestBuilder.WithMethod("POST");
             // Reads the token saved by SignIn under "authorization"; before any sign-in this
             // depends on what GetAttribute returns for a missing key.
@@ -96,7 +96,7 @@ namespace PrileNia.BlueCloud.Client.Service.DeviceAuthorization.V1
             // JSON body
             webRequestBuilder.WithJsonContent(grantAccessToDeviceParameters);
 
-            // Execute web request using JSON body (2c)
+            // Execute web request using JSON body
             ExecuteWebRequest(webRequestBuilder, resultHandler, errorHandler);
         }
 
@@ -109,10 +109,10 @@ namespace PrileNia.BlueCloud.Client.Service.DeviceAuthorization.V1
         {
             logger.Debug("RevokeAccessToDevice");
 
-            // New web request (1)
+            // New web request
             WebRequestBuilder webRequestBuilder = CreateDeviceAccessRequest(serviceContext, "revokeAccessToDevice", revokeAccessToDeviceParameters.DeviceId, revokeAccessToDeviceParameters.UserId);
 
-            // New POST request (2b)
+            // New POST request
             webRequestBuilder.WithMethod("POST");
             // Same token attribute as in GrantAccessToDevice, so it also depends on a prior
             // sign-in.
@@ -130,7 +130,7 @@ namespace PrileNia.BlueCloud.Client.Service.DeviceAuthorization.V1
             // JSON body
             webRequestBuilder.WithJsonContent(revokeAccessToDeviceParameters);
 
-            // Execute web request using JSON body (2c)
+            // Execute web request using JSON body
             ExecuteWebRequest(webRequestBuilder, resultHandler, errorHandler);
         }
 
@@ -143,10 +143,10 @@ namespace PrileNia.BlueCloud.Client.Service.DeviceAuthorization.V1
         {
             logger.Debug("IsAccessToDeviceGranted");
 
-            // New web request (1)
+            // New web request
             WebRequestBuilder webRequestBuilder = CreateDeviceAccessRequest(serviceContext, "isAccessToDeviceGranted", isAccessToDeviceGrantedParameters.DeviceId, isAccessToDeviceGrantedParameters.UserId);
 
-            // New POST request (2b)
+            // New POST request
             webRequestBuilder.WithMethod("POST");
             webRequestBuilder.WithHeader("Authorization", serviceContext.GetAttribute<string>("authorization"));
             webRequestBuilder.WithHeader("X-TenantControl", "AVOID_USE_TENANT_ID_OF_ACCESS_TOKEN");
@@ -162,7 +162,7 @@ namespace PrileNia.BlueCloud.Client.Service.DeviceAuthorization.V1
             // JSON body
             webRequestBuilder.WithJsonContent(isAccessToDeviceGrantedParameters);
 
-            // Execute web request using JSON body (2c)
+            // Execute web request using JSON body
             ExecuteWebRequest(webRequestBuilder, resultHandler, errorHandler);
         }
 
@@ -175,11 +175,11 @@ namespace PrileNia.BlueCloud.Client.Service.DeviceAuthorization.V1
         {
             logger.Debug("SignIn");
 
-            // New web request (1)
+            // New web request
             WebRequestBuilder webRequestBuilder = WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl("{0}/{1}",
                 DEVICE_AUTHORIZATION_SERVICE_PATH, "signin"));
 
-            // New POST request (2b)
+            // New POST request
             webRequestBuilder.WithMethod("POST");
 
             // Conditional X-TenantId
@@ -193,7 +193,7 @@ namespace PrileNia.BlueCloud.Client.Service.DeviceAuthorization.V1
             // JSON body
             webRequestBuilder.WithJsonContent(signInParameters);
 
-            // Execute web request using JSON body (2c)
+            // Execute web request using JSON body
             Model.ResultHandler<SignInResult> resultHandlerThisInvocation = delegate (object sender, SignInResult result)
             {
                 // Set attributes given as header
@@ -235,7 +235,7 @@ namespace PrileNia.BlueCloud.Client.Service.DeviceAuthorization.V1
         /// </summary>
         private WebRequestBuilder CreateDeviceAccessRequest(ServiceContext serviceContext, string endpoint, string deviceId, string userId)
         {
-            // New web request (1)
+            // New web request
             if (userId == null)
             {
                 return WebRequestBuilder.NewWebRequest(serviceContext.GetServiceUrl("{0}/{1}?deviceId={2}", DEVICE_AUTHORIZATION_SERVICE_PATH, endpoint, System.Uri.EscapeDataString(deviceId ?? string.Empty)));
