@@ -98,9 +98,9 @@ namespace PrileNia.BlueCloud.Client.Model.KeyValueStore
         /// </summary>
         internal SetKeyValueParameters GetNextChunk(int chunkNumber, int chunkSize, string previousHash, HashingAlgorithmHandler hashingAlgorithmHandler)
         {
-            int capacity = this.GetNumberOfChunks(chunkSize);
+            int numberOfChunks = this.GetNumberOfChunks(chunkSize);
             // One chunk: this request goes as it is, with no chunk number or chunk info.
-            if (capacity == 1)
+            if (numberOfChunks == 1)
             {
                 this.checksum = hashingAlgorithmHandler(this, previousHash, this.value);
                 return this;
@@ -115,7 +115,7 @@ namespace PrileNia.BlueCloud.Client.Model.KeyValueStore
             {
                 // Changes the shared info object, so it keeps the chunk info after this call.
                 this.info.ChunkInfo = ChunkInfo.NewChunkInfo()
-                    .WithNumberOfChunks(capacity).WithChunkSize(chunkSize).Build();
+                    .WithNumberOfChunks(numberOfChunks).WithChunkSize(chunkSize).Build();
                 builder.WithInfo(this.info);
                 builder.WithRestrictions(this.restrictions);
             }
