@@ -5,7 +5,7 @@ namespace PrileNia.BlueCloud.Client.Model.KeyValueStore
     /// </summary>
     public class Path
     {
-        private const char PATH_SEGMENT_SEPERATOR = '/';
+        private const char PATH_SEGMENT_SEPARATOR = '/';
         private readonly string path;
 
         private Path(string path)
@@ -19,21 +19,21 @@ namespace PrileNia.BlueCloud.Client.Model.KeyValueStore
             {
                 // A separator at index 0 belongs to the root, so "/a" and "/" both have the root
                 // as parent.
-                int lastSeparator = this.path.LastIndexOf(PATH_SEGMENT_SEPERATOR);
+                int lastSeparator = this.path.LastIndexOf(PATH_SEGMENT_SEPARATOR);
                 if (lastSeparator > 0)
                 {
                     return new Path(this.path.Substring(0, lastSeparator));
                 }
                 else
                 {
-                    return new Path(PATH_SEGMENT_SEPERATOR.ToString());
+                    return new Path(PATH_SEGMENT_SEPARATOR.ToString());
                 }
             }
         }
 
         public bool IsRoot
         {
-            get => this.path.Equals(PATH_SEGMENT_SEPERATOR.ToString());
+            get => this.path.Equals(PATH_SEGMENT_SEPARATOR.ToString());
         }
 
         public static Path Root()
@@ -50,11 +50,11 @@ namespace PrileNia.BlueCloud.Client.Model.KeyValueStore
         {
             if (path == null || path.Length == 0)
             {
-                return new Path(PATH_SEGMENT_SEPERATOR.ToString());
+                return new Path(PATH_SEGMENT_SEPARATOR.ToString());
             }
-            if (path[0] != PATH_SEGMENT_SEPERATOR)
+            if (path[0] != PATH_SEGMENT_SEPARATOR)
             {
-                return new Path(string.Format("{0}{1}", PATH_SEGMENT_SEPERATOR, path));
+                return new Path(string.Format("{0}{1}", PATH_SEGMENT_SEPARATOR, path));
             }
             return new Path(path);
         }
