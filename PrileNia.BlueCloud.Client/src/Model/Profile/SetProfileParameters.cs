@@ -139,7 +139,7 @@ namespace PrileNia.BlueCloud.Client.Model.Profile
             /// </summary>
             public SetProfileParameters Build()
             {
-                return new SetProfileParameters((this));
+                return new SetProfileParameters(this);
             }
         }
     }

@@ -104,7 +104,7 @@ namespace PrileNia.BlueCloud.Client.Model.Tenant
 
             public CheckTenantAvailabilityParameters Build()
             {
-                return new CheckTenantAvailabilityParameters((this));
+                return new CheckTenantAvailabilityParameters(this);
             }
         }
     }

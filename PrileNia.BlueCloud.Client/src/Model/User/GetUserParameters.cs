@@ -62,7 +62,7 @@ namespace PrileNia.BlueCloud.Client.Model.User
 
             public GetUserParameters Build()
             {
-                return new GetUserParameters((this));
+                return new GetUserParameters(this);
             }
         }
     }

@@ -130,7 +130,7 @@ namespace PrileNia.BlueCloud.Client.Model.User
 
             public SearchUsersParameters Build()
             {
-                return new SearchUsersParameters((this));
+                return new SearchUsersParameters(this);
             }
         }
     }
