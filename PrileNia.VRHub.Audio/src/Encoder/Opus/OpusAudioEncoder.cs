@@ -24,7 +24,7 @@ namespace PrileNia.VRHub.Audio.Encoder.Opus
                 throw new ArgumentException("Invalid sample size");
             }
 
-            encoder = OpusCodecFactory.CreateEncoder(audioInfo.Frequency, audioInfo.Channels, (int) audioInfo.AudioType == (int) AudioType.VOICE ? OpusApplication.OPUS_APPLICATION_VOIP : OpusApplication.OPUS_APPLICATION_AUDIO);
+            encoder = OpusCodecFactory.CreateEncoder(audioInfo.Frequency, audioInfo.Channels, audioInfo.AudioType == AudioType.VOICE ? OpusApplication.OPUS_APPLICATION_VOIP : OpusApplication.OPUS_APPLICATION_AUDIO);
             encoder.Bitrate = audioInfo.CompressionInfo.Bitrate;
         }
 

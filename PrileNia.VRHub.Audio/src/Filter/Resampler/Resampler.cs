@@ -67,7 +67,7 @@ namespace PrileNia.VRHub.Audio.Filter.Resampler
                     total += input[index] * Kernel(th - j, AA);
                 }
 
-                output[i] = (float)total;
+                output[i] = total;
             }
 
             return output;
