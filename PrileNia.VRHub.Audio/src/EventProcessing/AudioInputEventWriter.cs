@@ -78,10 +78,10 @@ namespace PrileNia.VRHub.Audio.EventProcessing
 
         private void PublishAudioInfoEvent(long worldId, bool delete)
         {
-            Event createAudioInfoEntityEvent;
+            Event audioInfoEntityEvent;
             if (delete)
             {
-                createAudioInfoEntityEvent = Event.NewEvent()
+                audioInfoEntityEvent = Event.NewEvent()
                     .withActivity(String.Concat(entityName, "::audioInfo::delete"))
                     .withWorldId(worldId)
                     .withEntityId(0)
@@ -89,7 +89,7 @@ namespace PrileNia.VRHub.Audio.EventProcessing
             }
             else
             {
-                createAudioInfoEntityEvent = Event.NewEvent()
+                audioInfoEntityEvent = Event.NewEvent()
                    .withActivity(String.Concat(entityName, "::audioInfo::getOrCreate"))
                    .withWorldId(worldId)
                    .withEntityId(0)
@@ -104,7 +104,7 @@ namespace PrileNia.VRHub.Audio.EventProcessing
 
             }
 
-            eventBus.Publish(createAudioInfoEntityEvent);
+            eventBus.Publish(audioInfoEntityEvent);
         }
 
         private void PublishAudioEvent(long worldId, long entityId, byte[] audioData, int audioDataLength)
