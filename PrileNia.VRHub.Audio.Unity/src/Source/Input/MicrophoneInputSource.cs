@@ -105,7 +105,7 @@ namespace PrileNia.VRHub.Audio.Unity.Source.Input
             return new AudioInfo
             (
                 audioInfo.AudioType,
-                (AudioCompressionInfo)null,
+                null,
                 frequency,
                 audioInfo.Channels,
                 frequency / (audioInfo.Frequency / audioInfo.SampleSize)
