@@ -74,14 +74,14 @@ namespace PrileNia.VRHub.Audio.Unity.Source.Input
             int absolutePosition = loopCounter * microphone.samples + position;
             // The position after this read, in samples per channel. For example, 1920 interleaved
             // stereo floats advance it by 960.
-            int numRead = readAbsolutePosition + audioBuffer.SampleBufferLength / microphone.channels;
+            int nextReadAbsolutePosition = readAbsolutePosition + audioBuffer.SampleBufferLength / microphone.channels;
             // Returns true only when the whole buffer lies before the record position, so a partly
             // recorded buffer is never read.
-            if (numRead < absolutePosition)
+            if (nextReadAbsolutePosition < absolutePosition)
             {
                 // The modulo maps the absolute position into the looping clip.
                 microphone.GetData(audioBuffer.SampleBuffer, readAbsolutePosition % microphone.samples);
-                readAbsolutePosition = numRead;
+                readAbsolutePosition = nextReadAbsolutePosition;
                 return true;
             }
             return false;

@@ -52,12 +52,12 @@ namespace PrileNia.VRHub.Audio.Unity.Source.Output
             {
                 if (audioSource.clip != null)
                 {
-                    int tmpSamplePos = value % bufferSamples;
-                    if (tmpSamplePos < 0)
+                    int clipSamplePos = value % bufferSamples;
+                    if (clipSamplePos < 0)
                     {
-                        tmpSamplePos += bufferSamples;
+                        clipSamplePos += bufferSamples;
                     }
-                    audioSource.timeSamples = tmpSamplePos;
+                    audioSource.timeSamples = clipSamplePos;
                     playLoopCount = value / bufferSamples;
                     sourceTimeSamplesPrev = audioSource.timeSamples;
                 }
