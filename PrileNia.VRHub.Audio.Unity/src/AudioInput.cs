@@ -150,7 +150,7 @@ namespace PrileNia.VRHub.Audio.Unity
             }
             logger.Debug("Create audio encoder: {0}", audioInfo.CompressionInfo.CodecName);
             string codecName = audioInfo.CompressionInfo.CodecName;
-            if (codecName == "Opus")
+            if (codecName == AudioCompressionInfo.OPUS_CODEC)
             {
                 return new OpusAudioEncoder(audioInfo);
             }
