@@ -89,16 +89,16 @@ namespace PrileNia.VRHub.Audio.Unity
                         if (processedAudioBuffer != null)
                         {
                             // Sized as the raw float data, 4 bytes per sample. For example, 960
-                            // samples give 3840 bytes. Only the bytesRead bytes that the encoder
+                            // samples give 3840 bytes. Only the bytesEncoded bytes that the encoder
                             // reports are passed to the writer.
                             int byteBufferSize = processedAudioBuffer.SampleBufferLength * sizeof(float);
                             byte[] byteBuffer = new byte[byteBufferSize];
-                            int bytesRead = audioEncoder.Encode(
+                            int bytesEncoded = audioEncoder.Encode(
                                 processedAudioBuffer,
                                 byteBuffer,
                                 byteBufferSize
                             );
-                            audioInputWriter.Write(byteBuffer, bytesRead);
+                            audioInputWriter.Write(byteBuffer, bytesEncoded);
                         }
                     });
                 }
