@@ -59,12 +59,12 @@ namespace PrileNia.VRHub.Client.EventProcessing
         }
 
         /// <summary>
-        /// The source must implement both IEventSender and IEventSink, or the casts throw
-        /// InvalidCastException.
+        /// The one source serves both as the sender of published events and as the sink of
+        /// received ones.
         /// </summary>
         public void SetSource(IEventSource source)
         {
-            SetSource((IEventSender)source, (IEventSink)source);
+            SetSource(source, source);
         }
 
         public void SetSource(IEventSender? sender, IEventSink? sink)
@@ -315,8 +315,7 @@ namespace PrileNia.VRHub.Client.EventProcessing
             }
             if (subscription.Queue != null)
             {
-                IQueue<Event>? queue = (IQueue<Event>?)subscription.Queue;
-                queue.Enqueue(evt);
+                subscription.Queue.Enqueue(evt);
             }
             if (subscription.Handler != null)
             {
