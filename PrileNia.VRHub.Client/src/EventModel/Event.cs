@@ -30,20 +30,20 @@ namespace PrileNia.VRHub.Client.EventModel
         public bool isActivityCategory(string activityCategoryQuery)
         {
             // For "a::b::c" this gives "a". With no separator, the whole activity is compared.
-            return Activity.Split(new[] { "::" }, 2, StringSplitOptions.None)[0].Equals(activityCategoryQuery);
+            return Activity.Split(DOUBLE_COLON, 2, StringSplitOptions.None)[0].Equals(activityCategoryQuery);
         }
 
         public bool isActivitySubCategory(string activityTypeQuery)
         {
             // Throws IndexOutOfRangeException when the activity has no "::" separator.
-            return Activity.Split(new[] { "::" }, 3, StringSplitOptions.None)[1].Equals(activityTypeQuery);
+            return Activity.Split(DOUBLE_COLON, 3, StringSplitOptions.None)[1].Equals(activityTypeQuery);
         }
 
         public bool isActivityAction(string activityActionQuery)
         {
             // Needs at least two separators; with exactly two, the third part is the remainder, so
             // "a::b::c::d" gives "c::d".
-            return Activity.Split(new[] { "::" }, 3, StringSplitOptions.None)[2].Equals(activityActionQuery);
+            return Activity.Split(DOUBLE_COLON, 3, StringSplitOptions.None)[2].Equals(activityActionQuery);
         }
     }
 }
