@@ -180,20 +180,20 @@ namespace PrileNia.VRHub.Client.Network.Streams
 
         public override void Write(byte[] buffer, int offset, int count)
         {
-            var writeCount = 0;
-            var writeCountCounter = count;
-            while (writeCount < count)
+            var written = 0;
+            var remaining = count;
+            while (written < count)
             {
-                if ((writeBufferPosition + writeCountCounter) > MAX_PAYLOAD_LENGTH)
+                if ((writeBufferPosition + remaining) > MAX_PAYLOAD_LENGTH)
                 {
                     Flush();
                 }
 
-                int length = Math.Min(MAX_PAYLOAD_LENGTH - writeBufferPosition, writeCountCounter);
-                Array.Copy(buffer, offset + writeCount, writeBuffer, writeBufferPosition, length);
+                int length = Math.Min(MAX_PAYLOAD_LENGTH - writeBufferPosition, remaining);
+                Array.Copy(buffer, offset + written, writeBuffer, writeBufferPosition, length);
                 writeBufferPosition += length;
-                writeCountCounter -= length;
-                writeCount += length;
+                remaining -= length;
+                written += length;
             }
         }
 
