@@ -213,7 +213,7 @@ namespace PrileNia.VRHub.Client.Network.Streams
             int position = 0;
 
             // [header] [secretId]
-            InternalRead(readHeader, position, 4);
+            InternalRead(readHeader, position, MIN_HEADER_LENGTH);
             bool secretIdPresent = ((readHeader[0] & 0x8) == 0x8);
             if (BitConverter.IsLittleEndian)
             {
@@ -224,13 +224,13 @@ namespace PrileNia.VRHub.Client.Network.Streams
             {
                 throw new AESCryptoStreamException("Frame length exceeds maximum");
             }
-            position += 4;
+            position += MIN_HEADER_LENGTH;
             if (secretIdPresent)
             {
                 InternalRead(readHeader, position, HEADER_SECRET_LENGTH);
 
-                byte[] secretIdBytes = new byte[16];
-                Array.Copy(readHeader, MIN_HEADER_LENGTH, secretIdBytes, 0, 16);
+                byte[] secretIdBytes = new byte[HEADER_SECRET_LENGTH];
+                Array.Copy(readHeader, MIN_HEADER_LENGTH, secretIdBytes, 0, HEADER_SECRET_LENGTH);
                 if (BitConverter.IsLittleEndian)
                 {
                     Array.Reverse(secretIdBytes, 0, 4);
