@@ -252,13 +252,13 @@ namespace PrileNia.VRHub.Client.Network.WebSocketClient
                 header = (byte)(header | 128);
                 StreamUtil.Write(stream, new byte[1] { header }); // Mask and Another Length
 
-                byte[] length2 = BitConverter.GetBytes((UInt16)length);
+                byte[] extendedLength = BitConverter.GetBytes((UInt16)length);
                 if (BitConverter.IsLittleEndian)
                 {
-                    Array.Reverse(length2);
+                    Array.Reverse(extendedLength);
                 }
 
-                StreamUtil.Write(stream, length2);
+                StreamUtil.Write(stream, extendedLength);
             }
             else
             {
@@ -266,12 +266,12 @@ namespace PrileNia.VRHub.Client.Network.WebSocketClient
                 header = (byte)(header | 128);
                 StreamUtil.Write(stream, new byte[1] { header }); // Mask and Another Length
 
-                byte[] length2 = BitConverter.GetBytes(length);
+                byte[] extendedLength = BitConverter.GetBytes(length);
                 if (BitConverter.IsLittleEndian)
                 {
-                    Array.Reverse(length2);
+                    Array.Reverse(extendedLength);
                 }
-                StreamUtil.Write(stream, length2);
+                StreamUtil.Write(stream, extendedLength);
             }
 
             byte[] mask = new byte[4];
