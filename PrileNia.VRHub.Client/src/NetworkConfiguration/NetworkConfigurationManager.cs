@@ -299,8 +299,7 @@ namespace PrileNia.VRHub.Client.NetworkConfiguration {
             }
             UpdateBypassOnLocal(webProxy, proxy);
             UpdateBypassList(webProxy, proxy);
-            NetworkCredential credential2 = proxy.Credential;
-            UpdateProxyCredentials(webProxy, credential2);
+            UpdateProxyCredentials(webProxy, proxy.Credential);
             UpdateUseDefaultCredentials(webProxy, proxy);
             effectiveProxy = GetEffectiveProxy(webProxy, proxy);
             WebRequest.DefaultWebProxy = webProxy;
