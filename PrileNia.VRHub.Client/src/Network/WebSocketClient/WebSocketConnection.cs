@@ -11,7 +11,7 @@ namespace PrileNia.VRHub.Client.Network.WebSocketClient
 {
     public class WebSocketConnection : INetworkConnection
     {
-        private const string guid = "258EAFA5-E914-47DA-95CA-C5AB0DC85B11";
+        private const string acceptGuid = "258EAFA5-E914-47DA-95CA-C5AB0DC85B11";
 
         private static readonly ILogger logger = LoggerFactory.GetLogger();
 
@@ -148,7 +148,7 @@ namespace PrileNia.VRHub.Client.Network.WebSocketClient
         private static bool CheckSecWebSocketAccept(string key, string value)
         {
             StringBuilder builder = new StringBuilder(key, 64);
-            builder.Append(guid);
+            builder.Append(acceptGuid);
 
             SHA1 sha1 = new SHA1CryptoServiceProvider();
 
