@@ -14,7 +14,7 @@ namespace PrileNia.VRHub.Client.Network.Streams
     {
         private const int MIN_HEADER_LENGTH = 4;
 
-        private const int MAX_HEADER_LENGTH = 4 + 16;
+        private const int MAX_HEADER_LENGTH = MIN_HEADER_LENGTH + HEADER_SECRET_LENGTH;
 
         private const int HEADER_SECRET_LENGTH = 16;
 
