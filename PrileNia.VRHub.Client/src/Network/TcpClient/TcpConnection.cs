@@ -133,7 +133,7 @@ namespace PrileNia.VRHub.Client.Network.TcpClient
             }
             catch (Exception exception)
             {
-                logger.Warn(("Unable to set socket parameter: " + parameter), exception);
+                logger.Warn("Unable to set socket parameter: " + parameter, exception);
             }
         }
 
@@ -145,7 +145,7 @@ namespace PrileNia.VRHub.Client.Network.TcpClient
             }
             catch (Exception exception)
             {
-                logger.Warn(("Unable to shutdown: " + description), exception);
+                logger.Warn("Unable to shutdown: " + description, exception);
             }
         }
 

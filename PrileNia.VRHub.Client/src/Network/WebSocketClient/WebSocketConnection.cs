@@ -163,7 +163,7 @@ namespace PrileNia.VRHub.Client.Network.WebSocketClient
             }
             catch (Exception exception)
             {
-                logger.Warn(("Unable to shutdown: " + description), exception);
+                logger.Warn("Unable to shutdown: " + description, exception);
             }
         }
 
