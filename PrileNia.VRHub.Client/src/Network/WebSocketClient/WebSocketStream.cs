@@ -139,7 +139,7 @@ namespace PrileNia.VRHub.Client.Network.WebSocketClient
                 }
 
                 // 136 is 10001000, which is fin and close websocket.
-                if (receiveBuffer[0] == (byte)136)
+                if (receiveBuffer[0] == 136)
                 {
                     stream.Read(receiveBuffer, position, 2);
                     if (BitConverter.IsLittleEndian)
