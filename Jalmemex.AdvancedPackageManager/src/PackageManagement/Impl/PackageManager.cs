@@ -206,13 +206,13 @@ namespace Jalmemex.AdvancedPackageManager.PackageManagement.Impl
         /// Commands run in list order and the first one that throws stops the rest; each command's
         /// whole child tree is built before it executes.
         /// </summary>
-        private void ExecuteCommands(CommandContext commandContext, List<Model.Command> installCommands)
+        private void ExecuteCommands(CommandContext commandContext, List<Model.Command> manifestCommands)
         {
-            foreach (Model.Command installCommand in installCommands)
+            foreach (Model.Command manifestCommand in manifestCommands)
             {
-                ICommand command = commandFactory.CreateCommand(commandContext, installCommand.Name, installCommand.Properties, CreateChildCommands(commandContext, installCommand.Commands));
+                ICommand command = commandFactory.CreateCommand(commandContext, manifestCommand.Name, manifestCommand.Properties, CreateChildCommands(commandContext, manifestCommand.Commands));
 
-                console.WriteDebugLine("Execute command with name '{0}' and properties '{1}'", installCommand.Name, StringUtil.ToPrettyString(installCommand.Properties));
+                console.WriteDebugLine("Execute command with name '{0}' and properties '{1}'", manifestCommand.Name, StringUtil.ToPrettyString(manifestCommand.Properties));
 
                 command.Execute();
             }
@@ -222,15 +222,15 @@ namespace Jalmemex.AdvancedPackageManager.PackageManagement.Impl
         /// Builds child commands depth-first without executing them; a null child list gives an
         /// empty list rather than null.
         /// </summary>
-        private List<ICommand> CreateChildCommands(CommandContext commandContext, List<Model.Command> childInstallCommands)
+        private List<ICommand> CreateChildCommands(CommandContext commandContext, List<Model.Command> childManifestCommands)
         {
             List<ICommand> commands = new List<ICommand>();
 
-            if(childInstallCommands != null)
+            if(childManifestCommands != null)
             {
-                foreach (Model.Command childInstallCommand in childInstallCommands)
+                foreach (Model.Command childManifestCommand in childManifestCommands)
                 {
-                    ICommand childCommand = commandFactory.CreateCommand(commandContext, childInstallCommand.Name, childInstallCommand.Properties, CreateChildCommands(commandContext, childInstallCommand.Commands));
+                    ICommand childCommand = commandFactory.CreateCommand(commandContext, childManifestCommand.Name, childManifestCommand.Properties, CreateChildCommands(commandContext, childManifestCommand.Commands));
 
                     commands.Add(childCommand);
                 }
