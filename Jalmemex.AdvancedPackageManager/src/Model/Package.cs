@@ -161,9 +161,9 @@ namespace Jalmemex.AdvancedPackageManager.Model
         /// </summary>
         public bool MatchTags(List<string> tags)
         {
-            foreach (string s in tags)
+            foreach (string tag in tags)
             {
-                if (!this.tags.Contains(s))
+                if (!this.tags.Contains(tag))
                 {
                     return false;
                 }
