@@ -51,14 +51,14 @@ namespace Jalmemex.AdvancedPackageManager.RepositoryManagement.Impl
                 ProgressConsoleLogger progressConsoleLogger = new ProgressConsoleLogger();
                 // Each progress event goes both to the console logger and to the caller's handler,
                 // if one was given.
-                using (ProgressStreamWrapper ps = new ProgressStreamWrapper((_, evt) => 
+                using (ProgressStreamWrapper progressStream = new ProgressStreamWrapper((_, evt) => 
                 {
                     progressConsoleLogger.WriteProgress(evt);
                     progressChangedEventHandler?.Invoke(this, evt);
                 }
                 , response.GetResponseStream(), response.ContentLength))
                 {
-                    ps.CopyTo(zippedFile);
+                    progressStream.CopyTo(zippedFile);
                 }
             }
             console.WriteDebugLine("Get package '{0}.zip' finished", package.FullName);
