@@ -66,13 +66,13 @@ namespace Jalmemex.AdvancedPackageManager.Command.Impl
 
         private List<string> DetectApplicationVersions(string basePluginDir)
         {
-            List<String> detectApplicationVersions = new List<string>();
+            List<String> applicationVersions = new List<string>();
 
             // A missing base folder yields no versions instead of an error, unlike the other
             // plugin-folder commands.
             if (!Directory.Exists(basePluginDir))
             {
-                return detectApplicationVersions;
+                return applicationVersions;
             }
 
             var versionOverrideProperty = GetProperty<string>("versionOverrideProperty");
@@ -103,7 +103,7 @@ namespace Jalmemex.AdvancedPackageManager.Command.Impl
                         {
                             console.WriteDebugLine("Found version '{0}'", pluginFolderVersion);
 
-                            detectApplicationVersions.Add(pluginFolderVersion);
+                            applicationVersions.Add(pluginFolderVersion);
                         }
                         else
                         {
@@ -116,10 +116,10 @@ namespace Jalmemex.AdvancedPackageManager.Command.Impl
             {
                 console.WriteDebugLine("Override version '{0}'", versionOverride);
 
-                detectApplicationVersions.Add(versionOverride);
+                applicationVersions.Add(versionOverride);
             }
 
-            return detectApplicationVersions;
+            return applicationVersions;
         }
     }
 }
