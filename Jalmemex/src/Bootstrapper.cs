@@ -173,13 +173,13 @@ public class Bootstrapper : MonoBehaviour
                 {
                     Debug.Log("Online launcher version " + _result.Message);
 
-                    var remotetVersion = ParseVersion(_result.Message);
+                    var remoteVersion = ParseVersion(_result.Message);
 
                     // Both versions must have exactly four parts. Otherwise no update is offered
                     // and the flow goes on.
-                    if (localVersion.Length == 4 && remotetVersion.Length == 4)
+                    if (localVersion.Length == 4 && remoteVersion.Length == 4)
                     {
-                        var comparisonResult = CompareTo(localVersion, remotetVersion);
+                        var comparisonResult = CompareTo(localVersion, remoteVersion);
 
                         if (comparisonResult == -1)
                         {
@@ -231,7 +231,7 @@ public class Bootstrapper : MonoBehaviour
         if (systemUpdateAvailable)
         {
             Debug.Log("Prompting update option");
-            PromtSystemUpdate();
+            PromptSystemUpdate();
         }
 
         // Holds the flow until ConfirmSystemUpdate(false) clears the flag. Confirming with true
@@ -364,7 +364,7 @@ public class Bootstrapper : MonoBehaviour
                     yield return new WaitUntil(() => !packageUpdateAvailable);
 
                     bool installing = true;
-                    float installprogress = 0f;
+                    float installProgress = 0f;
                     // Set by the progress callback so the UI below is only refreshed when a new
                     // value has arrived.
                     bool tick = false;
@@ -394,7 +394,7 @@ public class Bootstrapper : MonoBehaviour
                         (_sender, _progress) =>
                         {
                             tick = true;
-                            installprogress = (float)_progress.Value;
+                            installProgress = (float)_progress.Value;
                         });
 
                     Debug.Log("Downloading package...");
@@ -405,9 +405,9 @@ public class Bootstrapper : MonoBehaviour
                         {
                             // Maps install progress 0..1 onto the bar range 0.3..0.8. For example,
                             // 0.5 gives 0.3 + 0.25 = 0.55, shown as "55%".
-                            progress = 0.3f + RemapClamped(installprogress, 0f, 1f, 0f, 0.5f);
+                            progress = 0.3f + RemapClamped(installProgress, 0f, 1f, 0f, 0.5f);
 
-                            int currentPercentage = Mathf.RoundToInt(installprogress * 100f);
+                            int currentPercentage = Mathf.RoundToInt(installProgress * 100f);
                             // Logs only when the rounded percentage changes, so repeated values do
                             // not flood the log.
                             if (currentPercentage != lastLoggedPercentage)
@@ -422,7 +422,7 @@ public class Bootstrapper : MonoBehaviour
 
                             // Above 0.99 the download is treated as finished and the text switches
                             // to installing.
-                            if(installprogress <= 0.99f)
+                            if(installProgress <= 0.99f)
                             {
                                 SetFeedback("Downloading update... " + Mathf.RoundToInt(progress * 100f) + "%");
                             }
@@ -553,7 +553,7 @@ public class Bootstrapper : MonoBehaviour
         loadingBarRectTransform.localScale = Vector3.Lerp(loadingBarRectTransform.localScale, new Vector3(progress, 1f, 1f), Time.deltaTime * 10f);
     }
 
-    private void PromtSystemUpdate()
+    private void PromptSystemUpdate()
     {
         systemUpdatePrompt.SetActive(true);
     }
