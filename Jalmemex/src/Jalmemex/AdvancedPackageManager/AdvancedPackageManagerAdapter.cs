@@ -80,9 +80,9 @@ namespace Jalmemex.AdvancedPackageManager
             }, (_sender, _result) =>
             {
                 _errorHandler(_sender, _result);
-            }, (sender, _result) =>
+            }, (_sender, _progress) =>
             {
-                _progressHandler(sender, _result);
+                _progressHandler(_sender, _progress);
             });
         }
         public static IAsyncTask UninstallPackage(UninstallPackageParameters _parameters, ResultHandler<UninstallPackageResult> _resultHandler, ErrorHandler _errorHandler)
