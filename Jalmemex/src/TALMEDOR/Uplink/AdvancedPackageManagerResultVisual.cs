@@ -41,14 +41,14 @@ namespace TALMEDOR.Uplink
         /// </summary>
         public static void MakePopUp(string _title, string _message, Action _callback = null, bool _closable = false)
         {
-            PopUp pu = new PopUp
+            PopUp popUp = new PopUp
             {
                 title = _title.ToUpper(),
                 message = _message,
                 closeAction = _callback,
                 closable = _closable
             };
-            popUpCollection.Add(pu);
+            popUpCollection.Add(popUp);
         }
 
         void Update()
