@@ -164,7 +164,7 @@ public class Bootstrapper : MonoBehaviour
 
         // The callbacks set this flag to false, and the loop below polls it each frame.
         requesting = true;
-        networkWebRequestService.PostWebrequest<PrileNia.BlueCloud.Client.Model.DefaultResult>(
+        networkWebRequestService.PostWebRequest<PrileNia.BlueCloud.Client.Model.DefaultResult>(
             versionCheckUri,
             new Dictionary<object, object> { { "name", launcherPackageName } },
             (_sender, _result) =>
@@ -245,7 +245,7 @@ public class Bootstrapper : MonoBehaviour
         // Shared by the version lookup and the install. A non-empty value at the end stops the
         // launch.
         string error = string.Empty;
-        networkWebRequestService.PostWebrequest<PrileNia.BlueCloud.Client.Model.DefaultResult>(
+        networkWebRequestService.PostWebRequest<PrileNia.BlueCloud.Client.Model.DefaultResult>(
             versionCheckUri,
             new Dictionary<object, object> { { "name", packageName } },
             (_sender, _result) =>

@@ -30,7 +30,7 @@ namespace Jalmemex.Tests
             NetworkWebRequestService service = new NetworkWebRequestService();
             using (Server server = Server.Start(Server.DefaultRepositoryFolder, 0))
             {
-                DefaultResult version = Await<DefaultResult>((r, e) => service.PostWebrequest(new Uri(server.VersionUrl),
+                DefaultResult version = Await<DefaultResult>((r, e) => service.PostWebRequest(new Uri(server.VersionUrl),
                     new Dictionary<object, object> { { "name", "demo-app" } }, r, e)).result;
                 Assert.True(version.Success);
                 Assert.Equal("1.1.0", version.Message);

@@ -6,7 +6,7 @@ namespace Jalmemex.Service.Web
 {
     public interface INetworkWebRequestService
     {
-        void PostWebrequest<T>(Uri _uri, Dictionary<object, object> _payload, ResultHandler<T> _resultHandler,  ErrorHandler _errorHandler);
+        void PostWebRequest<T>(Uri _uri, Dictionary<object, object> _payload, ResultHandler<T> _resultHandler,  ErrorHandler _errorHandler);
         /// <summary>
         /// The payload is optional here, unlike for POST, where it must be given.
         /// </summary>

@@ -20,7 +20,7 @@ namespace Jalmemex.Service.Web.V1
         /// The body is sent as JSON only when a payload is given. With null the POST has no
         /// content.
         /// </summary>
-        public void PostWebrequest<T>(Uri _uri, Dictionary<object, object> _payload, ResultHandler<T> _resultHandler, ErrorHandler _errorHandler)
+        public void PostWebRequest<T>(Uri _uri, Dictionary<object, object> _payload, ResultHandler<T> _resultHandler, ErrorHandler _errorHandler)
         {
             WebRequestBuilder webRequestBuilder = WebRequestBuilder.NewWebRequest(_uri);
             webRequestBuilder.WithMethod("POST");
